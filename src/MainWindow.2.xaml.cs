@@ -18,7 +18,6 @@ using InsERT.Moria.DaneDomyslne;
 using InsERT.Moria.Sfera;
 using InsERT.Mox.ObiektyBiznesowe;
 using InsERT.Moria.ModelDanych;
-using InsERT.Moria.API;
 using GenericParsing;
 using System.Data.OleDb;
 using DataTable = System.Data.DataTable;
@@ -31,13 +30,10 @@ using ComboBox = System.Windows.Controls.ComboBox;
 using System.Data.Common;
 using Microsoft.Web.WebView2.Core;
 using System.Xml.Serialization;
-using InsERT.Mox.Core;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using System.Security.Principal;
 using Microsoft.Data.SqlClient;
-using DGVRow = ApiNexoDodatki.DGVRow;
-using UstawieniaGlobalne = ApiNexoDodatki.UstawieniaGlobalne;
 
 namespace Nexo_Import_Kontrahentow_XLS
 {
@@ -490,7 +486,7 @@ namespace Nexo_Import_Kontrahentow_XLS
                                 this.blednieLabel.Content = "0";
                                 this.PobierzUstawieniaZGUI();
 
-                                this.ZmienStanUI(wlacz: false);
+                                this.ZmienStanUI(stan: false);
                                 WyszukiwaczUstawienia.skrocNazwyCheckBox = this.skrocNazwyCheckBox.IsChecked.Value;
                                 // The licence is checked on a pool thread so the window stays
                                 // responsive. If the check fails, the import still runs in demo
@@ -540,7 +536,7 @@ namespace Nexo_Import_Kontrahentow_XLS
             {
                 // The UI is re-enabled here because an exception may occur after
                 // ZmienStanUI(false) has already disabled it.
-                ZmienStanUI(wlacz: true);
+                ZmienStanUI(stan: true);
                 if (sender != null)
                 { // Tylko pokaż MessageBox jeśli to nie koniec operacji automatycznej
                     PokazKomunikatLubZaloguj(ex.Message, "Błąd", MessageBoxImage.Error);
@@ -782,7 +778,7 @@ namespace Nexo_Import_Kontrahentow_XLS
         {
             progressBar.Value = 100;
 
-            ZmienStanUI(wlacz: true);
+            ZmienStanUI(stan: true);
 
             // In automatic mode completion only turns the timer back on and returns, so the report
             // window is not shown.

@@ -8,8 +8,6 @@ using InsERT;
 using InsERT.Moria.Sfera;
 using InsERT.Mox.Product;
 using InsERT.Mox.ObiektyBiznesowe;
-using InsERT.Mox.ObiektyBiznesoweGrupa;
-using InsERT.Mox.BusinessRuleManager;
 
 using System.Data.OleDb;
 
@@ -19,7 +17,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.ComponentModel;
-using InsERT.Mox.Core;
 
 namespace Nexo_Import_Kontrahentow_XLS
 {

@@ -508,7 +508,7 @@ namespace Nexo_Import_Kontrahentow_XLS
                 {
                     // Any failure while loading the profile or the file ends the application, so a
                     // batch run never waits on the UI.
-                    LogManager.Zaloguj($"Błąd krytyczny podczas inicjalizacji wsadowej (np. błąd profilu lub pliku).\n\nBłąd: {exProfil.Message}", isCriticalError: true, ex: exProfil);
+                    LogManager.Zaloguj($"Błąd krytyczny podczas inicjalizacji wsadowej (np. błąd profilu lub pliku).\n\nBłąd: {exProfil.Message}", czyKrytyczny: true, ex: exProfil);
                     if (Application.Current != null)
                     {
                         Application.Current.Shutdown();
@@ -555,7 +555,7 @@ namespace Nexo_Import_Kontrahentow_XLS
                     // A worker error is also written to a separate file, and that file is
                     // overwritten on every failed run.
                     System.IO.File.WriteAllText(System.IO.Path.Combine(UstawieniaGlobalne.SciezkaDoDanych, "batch_worker_error.log"), errorMsg);
-                    LogManager.Zaloguj(errorMsg, isCriticalError: true, ex: err.Error);
+                    LogManager.Zaloguj(errorMsg, czyKrytyczny: true, ex: err.Error);
                 }
 
                 // Wysyłka raportu E-mail
@@ -587,7 +587,7 @@ namespace Nexo_Import_Kontrahentow_XLS
                 }
                 catch (Exception ex)
                 {
-                    LogManager.Zaloguj($"Nie udało się wysłać e-maila: {ex.Message}", isCriticalError: false, ex: ex);
+                    LogManager.Zaloguj($"Nie udało się wysłać e-maila: {ex.Message}", czyKrytyczny: false, ex: ex);
                 }
 
                 // 4. Zamknięcie aplikacji

@@ -1,14 +1,7 @@
-using InsERT.Mox.Core;
 using InsERT.Mox.ObiektyBiznesowe;
-using InsERT.Mox.ObiektyBiznesowe.Kartoteki;
-using InsERT.Moria.API;
-using InsERT.Moria.Firmy;
 using InsERT.Moria.Klienci;
 using InsERT.Moria.ModelDanych;
-using InsERT.Moria.Operacje;
-using InsERT.Moria.ProgramyDodatkowe;
 using InsERT.Moria.Sfera;
-using InsERT.Moria.Uzytkownicy;
 using Microsoft.Data.SqlClient;
 using System;
 using System.Collections.Generic;
@@ -25,7 +18,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Navigation;
-using static Nexo_Import_Kontrahentow_XLS.MetodyPomocniczeMox;
 using MessageBox = System.Windows.MessageBox;
 
 
@@ -36,8 +28,6 @@ namespace Nexo_Import_Kontrahentow_XLS
     /// </summary>
     public partial class MainWindow : Window
     {
-        ProgressWindow progressWindow;
-
         /// <summary>
         /// Clears only the collections whose flag is set in WyszukiwaczUstawienia.
         /// PobierzUstawieniaZGUI must run first, or the flags from the previous run are used.
@@ -311,7 +301,7 @@ namespace Nexo_Import_Kontrahentow_XLS
 
                 // Reads the file back into wczytanySchematDT as one header-less row.
                 // WczytajSchematNaDGV later takes the field names from row 0.
-                wczytanySchematDT = GetDataTableFromCsv(Path.GetTempPath() + "//schematTEMP.txt", ';', '\"', "utf-8", hasHeaderRow: false);
+                wczytanySchematDT = GetDataTableFromCsv(Path.GetTempPath() + "//schematTEMP.txt", ';', '\"', "utf-8", firstRowHeader: false);
                 return;
             }
             catch (Exception)
@@ -640,7 +630,6 @@ namespace Nexo_Import_Kontrahentow_XLS
             }
         }
 
-        int ustawionoSekund;
         private void textBoxPowtarzajAutoCo_TextChanged(object sender, TextChangedEventArgs e)
         {
             if (!string.IsNullOrWhiteSpace(textBoxPowtarzajAutoCo.Text))

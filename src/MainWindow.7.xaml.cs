@@ -261,6 +261,25 @@ namespace Nexo_Import_Kontrahentow_XLS
             Content = glownyPanel;
         }
 
+        // Kontrolki tworzone w InitializeComponent
+        Window kreatorWindow;
+        MenuItem menuZamknij, menuPokazLogi, menuUstawieniaWysylki;
+        ListBox listBoxProfile;
+        TextBox txtNazwaProfilu, sciezkaTextBox, textBoxPowtarzajAutoCo;
+        Button btnZapiszProfil, btnZaladujProfil, btnUsunProfil, zatrzymajButton, pokazButton, przegladajButton, wczytajButton,
+            zapiszSchematButton, otworzSchematButton, wyczyscSchematButton, importButton, updateButton, updImpButton;
+        CheckBox skrocNazwyCheckBox, aktualizujZGusCheckBox, checkBoxAutoOperacje, usunCechyCheckBox, usunBranzeCheckBox,
+            usunKontaktyCheckBox, usunRachunkiCheckBox, usunOpiekunowCheckBox, usunNotatkiCheckBox, usunAdresyDodatkoweCheckBox,
+            usunOddzialyCheckBox, usunZdjeciaCheckBox;
+        ComboBox rozpoznajCombo, arkuszeCombo, comboBoxRodzajAutoOperacji;
+        Expander expanderUstawienia;
+        Label pomyslnieLabel, blednieLabel, kupLabel, labelWyslijSugestie, labelZglosBlad, labelPozostaloMinut;
+        ProgressBar progressBar;
+        Hyperlink hyperlinkPobierz, hyperlinkKup;
+        Run runKupText;
+        TextBlock labelWersja;
+        DataGrid dataGridView1;
+
         private static bool UI_Zaladowano = false;
 
         private static int timerAutoOperacji_Sekund = 0;
@@ -269,7 +288,7 @@ namespace Nexo_Import_Kontrahentow_XLS
         /// <summary>
         /// Ticks every 1000 ms, so the counters above count seconds between automatic runs.
         /// </summary>
-        private static System.Timers.Timer timerAutoOperacji = new System.Timers.Timer(1000);
+        private System.Timers.Timer timerAutoOperacji = new System.Timers.Timer(1000);
 
         private static bool ZapisanoSchematLokalnie = false;
 

@@ -1,9 +1,6 @@
-using ApiNexoDodatki2;
 using GenericParsing;
 using GusGetterClient;
-using InsERT.Mox.Core;
 using InsERT.Mox.ObiektyBiznesowe;
-using InsERT.Moria.API;
 using InsERT.Moria.DaneDomyslne;
 using InsERT.Moria.Klienci;
 using InsERT.Moria.ModelDanych;
@@ -24,15 +21,11 @@ using System.IO;
 using System.Xml.Serialization;
 using System.Net.Mail;
 using System.Drawing;
-using ComboBoxColumnLibrary;
-using MultiColumnComboBoxDemo;
-using InitErr;
 using System.Net.Http;
 using Microsoft.Web.WebView2.Core;
 using System.Web;
 using System.Windows.Media;
 using System.Windows.Threading;
-using InsERT.Mox.EntityFrameworkSupport;
 using Microsoft.Data.SqlClient;
 using Microsoft.VisualBasic;
 using Button = System.Windows.Controls.Button;
@@ -70,7 +63,6 @@ namespace Nexo_Import_Kontrahentow_XLS
 
 		private bool czyJestNowszaWersja = false;
 
-		bool userKliknalComboBoxDgv = false;
 
 
 		#region Przypisanie rzeczy wczytanych z Nexo

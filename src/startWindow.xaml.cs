@@ -18,7 +18,7 @@ using System.Security.Principal;
 using Gm = InsERT.Moria.ModelDanych;
 using InsERT;
 using Microsoft.Win32;
-using GusGetter;
+using ApiNexoDodatki;
 using Nexo_Import_Kontrahentow_XLS.Tools;
 using Debugger = System.Diagnostics.Debugger;
 using System.Data;
@@ -127,7 +127,7 @@ namespace Nexo_Import_Kontrahentow_XLS
                     : Tools.OpisWyjatku.Pelny(ex);
 
                 System.IO.File.WriteAllText(logPath, "Błąd krytyczny startu wsadowego: " + szczegoly + "\n" + ex.StackTrace);
-                Tools.LogManager.Zaloguj("Błąd krytyczny startu wsadowego: " + szczegoly, true, ex);
+                LogManager.Zaloguj("Błąd krytyczny startu wsadowego: " + szczegoly, true, ex);
                 System.Windows.Application.Current.Shutdown();
                 return;
             }
@@ -153,7 +153,7 @@ namespace Nexo_Import_Kontrahentow_XLS
             }
             catch (Exception ex)
             {
-                Tools.LogManager.Zaloguj("Błąd ręcznej inicjalizacji WebView2 (pominięto): " + ex.Message, false, ex);
+                LogManager.Zaloguj("Błąd ręcznej inicjalizacji WebView2 (pominięto): " + ex.Message, false, ex);
                 // Even if it fails (e.g. runtime missing/busy), hide the control
                 try { webView.Visibility = Visibility.Hidden; } catch { }
             }
@@ -257,7 +257,7 @@ namespace Nexo_Import_Kontrahentow_XLS
             }
             catch (System.Exception wex)
             {
-                Tools.LogManager.Zaloguj("Nie udało się ustawić źródła WebView2 (pominięto).", false, wex);
+                LogManager.Zaloguj("Nie udało się ustawić źródła WebView2 (pominięto).", false, wex);
             }
 
 

@@ -1,0 +1,191 @@
+// Stand-in for InsERT nexo PRO's Sfera SDK (not the real library): connecting to a company and
+// signing an operator in. The host program and its SQL database are not rebuilt: every
+// connection opens a fresh in-memory company holding what a new nexo company holds.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using InsERT.Moria.DaneDomyslne;
+using InsERT.Moria.Klienci;
+using InsERT.Moria.ModelDanych;
+using InsERT.Moria.PolaWlasne2;
+using InsERT.Moria.Waluty;
+using InsERT.Mox.Product;
+using Microsoft.Data.SqlClient;
+
+namespace InsERT.Moria.Sfera
+{
+    public class DanePolaczenia
+    {
+        internal string Serwer { get; private set; }
+        internal string Baza { get; private set; }
+        internal bool AutentykacjaWindows { get; private set; }
+        internal string Uzytkownik { get; private set; }
+        internal string Haslo { get; private set; }
+
+        /// <summary>
+        /// The importer always passes false as the last argument; its meaning is not visible from
+        /// the importer, so the stand-in ignores it.
+        /// </summary>
+        public static DanePolaczenia Jawne(string serwer, string baza, bool autentykacjaWindowsDoSerwera, string uzytkownikSerwera, string hasloUzytkownikaSerwera, bool flaga)
+        {
+            return new DanePolaczenia
+            {
+                Serwer = serwer,
+                Baza = baza,
+                AutentykacjaWindows = autentykacjaWindowsDoSerwera,
+                Uzytkownik = uzytkownikSerwera,
+                Haslo = hasloUzytkownikaSerwera
+            };
+        }
+    }
+
+    public class MenedzerPolaczen
+    {
+        public Uchwyt Polacz(DanePolaczenia dane, ProductId produkt)
+        {
+            if (dane == null)
+                throw new ArgumentNullException(nameof(dane));
+            return new Uchwyt(dane, produkt, new Firma());
+        }
+    }
+
+    /// <summary>
+    /// A connection to one company, with the operator signed in on it.
+    /// </summary>
+    public class Uchwyt : IDisposable
+    {
+        private readonly DanePolaczenia dane;
+        internal Firma Firma { get; }
+        internal ProductId Produkt { get; }
+        internal string ZalogowanyOperator { get; private set; }
+
+        private static readonly Dictionary<Type, Func<Uchwyt, object>> obiekty = new Dictionary<Type, Func<Uchwyt, object>>
+        {
+            [typeof(IPodmioty)] = u => new Podmioty(u.Firma),
+            [typeof(IRodzajeKontaktu)] = u => new RodzajeKontaktu(u.Firma),
+            [typeof(ITypyAdresu)] = u => new TypyAdresu(u.Firma),
+            [typeof(IWaluty)] = u => new Waluty.Waluty(u.Firma),
+            [typeof(IWojewodztwa)] = u => new Wojewodztwa(u.Firma),
+            [typeof(IZaawansowanePolaWlasne)] = u => new ZaawansowanePolaWlasne(u.Firma),
+        };
+
+        internal Uchwyt(DanePolaczenia dane, ProductId produkt, Firma firma)
+        {
+            this.dane = dane;
+            Produkt = produkt;
+            Firma = firma;
+        }
+
+        public T PodajObiektTypu<T>()
+        {
+            if (!obiekty.TryGetValue(typeof(T), out Func<Uchwyt, object> utworz))
+                throw new NotSupportedException("Zastępnik Sfery nie udostępnia obiektu typu " + typeof(T).Name + ".");
+            return (T)utworz(this);
+        }
+
+        public bool SprawdzHaslo(string login, string haslo)
+        {
+            return Firma.Operatorzy.Any(o => o.Login == login && o.Haslo == (haslo ?? ""));
+        }
+
+        public bool ZalogujOperatora(string login, string haslo)
+        {
+            if (!SprawdzHaslo(login, haslo))
+                return false;
+            ZalogowanyOperator = login;
+            return true;
+        }
+
+        /// <summary>
+        /// An unopened connection to the company's SQL database.
+        /// </summary>
+        public SqlConnection PodajPolaczenie()
+        {
+            var sb = new SqlConnectionStringBuilder
+            {
+                DataSource = dane.Serwer,
+                InitialCatalog = dane.Baza,
+                IntegratedSecurity = dane.AutentykacjaWindows,
+                TrustServerCertificate = true,
+                Encrypt = true
+            };
+            if (!dane.AutentykacjaWindows)
+            {
+                sb.UserID = dane.Uzytkownik ?? "";
+                sb.Password = dane.Haslo ?? "";
+            }
+            return new SqlConnection(sb.ConnectionString);
+        }
+
+        public void Dispose()
+        {
+            ZalogowanyOperator = null;
+        }
+    }
+
+    internal class Operator
+    {
+        public string Login { get; set; }
+        public string Haslo { get; set; }
+        public string Nazwa { get; set; }
+    }
+
+    /// <summary>
+    /// The in-memory company: its contractors, operators and host dictionaries as a newly
+    /// created nexo company has them.
+    /// </summary>
+    internal class Firma
+    {
+        private int ostatnieId;
+
+        public List<Operator> Operatorzy { get; } = new List<Operator>
+        {
+            new Operator { Login = "Szef", Haslo = "", Nazwa = "Szef" }
+        };
+
+        public Podmiot MojaFirma { get; }
+        public List<Podmiot> Podmioty { get; } = new List<Podmiot>();
+
+        public List<Waluta> Waluty { get; }
+        public List<Wojewodztwo> Wojewodztwa { get; }
+        public List<RodzajKontaktu> RodzajeKontaktu { get; }
+        public List<TypAdresu> TypyAdresow { get; }
+        public List<IZaawansowanePoleWlasne> PolaWlasneZaawansowane { get; } = new List<IZaawansowanePoleWlasne>();
+
+        public Firma()
+        {
+            Waluty = Slownik(
+                new Waluta { Symbol = "PLN", Nazwa = "złoty polski", Aktywna = true },
+                new Waluta { Symbol = "EUR", Nazwa = "euro", Aktywna = true },
+                new Waluta { Symbol = "USD", Nazwa = "dolar amerykański", Aktywna = true },
+                new Waluta { Symbol = "GBP", Nazwa = "funt szterling", Aktywna = true },
+                new Waluta { Symbol = "CHF", Nazwa = "frank szwajcarski", Aktywna = true },
+                new Waluta { Symbol = "CZK", Nazwa = "korona czeska", Aktywna = true });
+            Wojewodztwa = Slownik(new[]
+            {
+                "dolnośląskie", "kujawsko-pomorskie", "lubelskie", "lubuskie", "łódzkie", "małopolskie",
+                "mazowieckie", "opolskie", "podkarpackie", "podlaskie", "pomorskie", "śląskie",
+                "świętokrzyskie", "warmińsko-mazurskie", "wielkopolskie", "zachodniopomorskie"
+            }.Select(n => new Wojewodztwo { Nazwa = n }).ToArray());
+            RodzajeKontaktu = Slownik(new[] { "Telefon", "E-mail", "GG", "Fax", "Skype", "Strona internetowa" }
+                .Select(n => new RodzajKontaktu { Nazwa = n }).ToArray());
+            TypyAdresow = Slownik(new TypAdresu { Nazwa = "Korespondencyjny" }, new TypAdresu { Nazwa = "Do wysyłki" });
+
+            MojaFirma = new Podmiot { NazwaSkrocona = "Moja firma" };
+            MojaFirma.Sygnatura.PelnaSygnatura = "MOJA FIRMA";
+            NadajId(MojaFirma);
+        }
+
+        public void NadajId(Encja encja)
+        {
+            encja.Id = ++ostatnieId;
+        }
+
+        private List<T> Slownik<T>(params T[] elementy) where T : Encja
+        {
+            foreach (T element in elementy)
+                NadajId(element);
+            return elementy.ToList();
+        }
+    }
+}
