@@ -7,8 +7,8 @@ using System.Windows;
 namespace Nexo_Import_Kontrahentow_XLS
 {
     /// <summary>
-    /// The start: StartWindow for the user, or the batch run when the command line names an
-    /// action or a profile.
+    /// The start: StartWindow for the user, or the batch run when the command line holds
+    /// "-key" arguments.
     /// </summary>
     public partial class App : Application
     {
@@ -23,7 +23,7 @@ namespace Nexo_Import_Kontrahentow_XLS
             // Windows-1250 and ISO-8859-2 files are read through the code-page encodings.
             Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
 
-            if (e.Args.Any(a => a.Equals("-akcja", StringComparison.OrdinalIgnoreCase) || a.Equals("-profil", StringComparison.OrdinalIgnoreCase)))
+            if (e.Args.Any(a => a.StartsWith("-")))
             {
                 StartWindow startWsadowy = new StartWindow(ArgumentyWsadowe(e.Args));
                 if (!startWsadowy.UruchomionoWsadowo)

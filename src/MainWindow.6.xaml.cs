@@ -837,7 +837,7 @@ namespace Nexo_Import_Kontrahentow_XLS
                                         // When the field is already used on another row, the
                                         // position shown is 1-based and the combo box goes back to
                                         // its previous value.
-                                        int znalazlo = wiersze.FindIndex(x => x.schemat.WybranePole == nazwaPola);
+                                        int znalazlo = wiersze.FindIndex(x => x.schemat.WybranePole == nazwaPola && x.Index != idxWPetli);
 
                                         if (znalazlo > -1)
                                         {

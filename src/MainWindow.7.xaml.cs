@@ -52,7 +52,7 @@ namespace Nexo_Import_Kontrahentow_XLS
 
             // Menu
             var menu = new Menu();
-            menuZamknij = new MenuItem { Header = "Zamknij" };
+            menuZamknij = new MenuItem { Header = "Kreator skrótu" };
             menuZamknij.Click += btnKreatorSkrotu_Click;
             menuPokazLogi = new MenuItem { Header = "Pokaż logi" };
             menuPokazLogi.Click += menuLogi_Click;
@@ -87,6 +87,8 @@ namespace Nexo_Import_Kontrahentow_XLS
             var opcjePanel = new StackPanel();
             skrocNazwyCheckBox = new CheckBox { Content = "Skracaj nazwy", Margin = new Thickness(0, 2, 0, 2) };
             rozpoznajCombo = new ComboBox { Margin = new Thickness(0, 2, 0, 2) };
+            foreach (var pole in new[] { "Symbol", "Nazwa", "NIP", "NIPUE" })
+                rozpoznajCombo.Items.Add(pole);
             aktualizujZGusCheckBox = new CheckBox { Content = "Aktualizuj dane z GUS", Margin = new Thickness(0, 2, 0, 2) };
             opcjePanel.Children.Add(skrocNazwyCheckBox);
             opcjePanel.Children.Add(new Label { Content = "Rozpoznaj kontrahenta wg:" });
@@ -130,9 +132,9 @@ namespace Nexo_Import_Kontrahentow_XLS
             lewyPanel.Children.Add(pokazButton);
 
             var linkiTekst = new TextBlock { Margin = new Thickness(0, 5, 0, 0) };
-            var hyperlinkEmail = new Hyperlink(new Run("Kontakt"));
+            var hyperlinkEmail = new Hyperlink(new Run("Kontakt")) { NavigateUri = new Uri("mailto:info@vendor.example") };
             hyperlinkEmail.RequestNavigate += Email_RequestNavigate;
-            var hyperlinkStrona = new Hyperlink(new Run("Strona"));
+            var hyperlinkStrona = new Hyperlink(new Run("Strona")) { NavigateUri = new Uri("http://www.vendor.example/realizacje/programy/subiekt_nexo_import_kh_xls.html") };
             hyperlinkStrona.RequestNavigate += Hyperlink_RequestNavigate;
             linkiTekst.Inlines.Add(hyperlinkEmail);
             linkiTekst.Inlines.Add(new Run(" | "));
@@ -140,7 +142,7 @@ namespace Nexo_Import_Kontrahentow_XLS
             lewyPanel.Children.Add(linkiTekst);
 
             var pobierzTekst = new TextBlock();
-            hyperlinkPobierz = new Hyperlink(new Run("Pobierz nową wersję"));
+            hyperlinkPobierz = new Hyperlink(new Run("Pobierz nową wersję")) { Name = "hyperlinkPobierz" };
             hyperlinkPobierz.RequestNavigate += Hyperlink_RequestNavigate;
             pobierzTekst.Inlines.Add(hyperlinkPobierz);
             lewyPanel.Children.Add(pobierzTekst);
@@ -150,7 +152,7 @@ namespace Nexo_Import_Kontrahentow_XLS
 
             var kupTekst = new TextBlock();
             runKupText = new Run("Kup licencję");
-            hyperlinkKup = new Hyperlink(runKupText);
+            hyperlinkKup = new Hyperlink(runKupText) { Name = "hyperlinkKup" };
             hyperlinkKup.RequestNavigate += Hyperlink_RequestNavigate;
             kupTekst.Inlines.Add(hyperlinkKup);
             kupLabel = new Label { Content = kupTekst };
@@ -216,9 +218,9 @@ namespace Nexo_Import_Kontrahentow_XLS
             checkBoxAutoOperacje.Checked += checkBoxAutoOperacje_Checked;
             checkBoxAutoOperacje.Unchecked += checkBoxAutoOperacje_Unchecked;
             comboBoxRodzajAutoOperacji = new ComboBox { Width = 220, Margin = new Thickness(3, 0, 0, 0) };
-            comboBoxRodzajAutoOperacji.Items.Add("Kontrahenci");
-            comboBoxRodzajAutoOperacji.Items.Add("Kontrahenci - aktualizacja");
-            comboBoxRodzajAutoOperacji.Items.Add("Kontrahenci - aktualizacja/import");
+            comboBoxRodzajAutoOperacji.Items.Add("TYLKO IMPORT");
+            comboBoxRodzajAutoOperacji.Items.Add("TYLKO AKTUALIZACJA");
+            comboBoxRodzajAutoOperacji.Items.Add("AKTUALIZACJA I IMPORT");
             textBoxPowtarzajAutoCo = new TextBox { Width = 50, Margin = new Thickness(3, 0, 0, 0) };
             textBoxPowtarzajAutoCo.PreviewTextInput += NumberValidationTextBox;
             textBoxPowtarzajAutoCo.TextChanged += textBoxPowtarzajAutoCo_TextChanged;
@@ -231,29 +233,28 @@ namespace Nexo_Import_Kontrahentow_XLS
             DockPanel.SetDock(autoPanel, Dock.Top);
             prawyPanel.Children.Add(autoPanel);
 
-            // Nagłówek kolumny z wyborem pola i przyciskiem resetu
+            // Komórka kolumny "Pole": wybór pola i przycisk resetu; ToolTip niesie indeks wiersza
             var naglowekPanel = new FrameworkElementFactory(typeof(StackPanel));
-            var naglowekTekst = new FrameworkElementFactory(typeof(TextBlock));
-            naglowekTekst.SetBinding(TextBlock.TextProperty, new Binding());
             var naglowekCombo = new FrameworkElementFactory(typeof(ComboBox));
+            naglowekCombo.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("schemat.ListaPolTw"));
+            naglowekCombo.SetBinding(Selector.SelectedItemProperty, new Binding("schemat.WybranePole") { Mode = BindingMode.TwoWay, UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged });
+            naglowekCombo.SetBinding(FrameworkElement.ToolTipProperty, new Binding("Index"));
             naglowekCombo.AddHandler(Selector.SelectionChangedEvent, new SelectionChangedEventHandler(ComboBox_SelectionChanged));
             naglowekCombo.AddHandler(UIElement.PreviewMouseDownEvent, new MouseButtonEventHandler(ComboBox_PreviewMouseDown));
             var naglowekReset = new FrameworkElementFactory(typeof(Button));
             naglowekReset.SetValue(ContentControl.ContentProperty, "Resetuj");
+            naglowekReset.SetBinding(FrameworkElement.ToolTipProperty, new Binding("Index"));
             naglowekReset.AddHandler(ButtonBase.ClickEvent, new RoutedEventHandler(dgvButtonReset_Click));
-            naglowekPanel.AppendChild(naglowekTekst);
             naglowekPanel.AppendChild(naglowekCombo);
             naglowekPanel.AppendChild(naglowekReset);
 
-            var stylNaglowka = new Style(typeof(DataGridColumnHeader));
-            stylNaglowka.Setters.Add(new Setter(ContentControl.ContentTemplateProperty, new DataTemplate { VisualTree = naglowekPanel }));
-
             dataGridView1 = new DataGrid
             {
-                AutoGenerateColumns = true,
-                CanUserAddRows = false,
-                ColumnHeaderStyle = stylNaglowka
+                AutoGenerateColumns = false,
+                CanUserAddRows = false
             };
+            dataGridView1.Columns.Add(new DataGridTextColumn { Header = "Kolumna pliku", Binding = new Binding("ColExcel"), IsReadOnly = true });
+            dataGridView1.Columns.Add(new DataGridTemplateColumn { Header = "Pole", CellTemplate = new DataTemplate { VisualTree = naglowekPanel } });
             prawyPanel.Children.Add(dataGridView1);
 
             glownyPanel.Children.Add(prawyPanel);

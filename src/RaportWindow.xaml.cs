@@ -85,9 +85,9 @@ namespace Nexo_Import_Kontrahentow_XLS
             {
                 using (var p = new ExcelPackage())
                 {
-                    p.Workbook.Worksheets.Add("Raport");
-                    // Index 1 assumes the new package holds only this sheet at the first position.
-                    ExcelWorksheet ws = p.Workbook.Worksheets[1];
+                    // The sheet returned by Add is used directly; EPPlus on .NET numbers sheets
+                    // from 0, so Worksheets[1] would not exist in a one-sheet package.
+                    ExcelWorksheet ws = p.Workbook.Worksheets.Add("Raport");
                     ws.Cells[1, 1].Value = "Lp.";
                     ws.Cells[1, 2].Value = "Symbol";
                     ws.Cells[1, 3].Value = "Nazwa";

@@ -17,7 +17,7 @@ namespace Nexo_Import_Kontrahentow_XLS
         /// Argument with which ElevateApp restarts the program; App then opens StartWindow ready
         /// to adapt the importer.
         /// </summary>
-        public const string FlagaDostosuj = "-dostosuj";
+        public const string FlagaDostosuj = "/dostosuj";
 
         public static string Wersja { get; } = Assembly.GetExecutingAssembly().GetName().Version.ToString(3);
 

@@ -150,6 +150,8 @@ namespace Nexo_Import_Kontrahentow_XLS
                 // EnsureCoreWebView2Async, which binds the control to it.
                 CoreWebView2Environment env = await CoreWebView2Environment.CreateAsync(null, userDataFolder, null);
                 await webView.EnsureCoreWebView2Async(env);
+                webView.CoreWebView2.NavigationCompleted += CoreWebView2_NavigationCompleted;
+                webView.CoreWebView2.NewWindowRequested += CoreWebView2_NewWindowRequested;
             }
             catch (Exception ex)
             {
