@@ -43,6 +43,12 @@ namespace InsERT.Moria.Klienci
         IPodmiot Znajdz(string sygnatura);
         IPodmiot Znajdz(Podmiot encja);
         IMojaFirma ZnajdzMojaFirme();
+
+        /// <summary>
+        /// A new, unsaved contractor of the given kind; it is stored by its first successful
+        /// Zapisz.
+        /// </summary>
+        IPodmiot Utworz(RodzajPodmiotu rodzaj);
     }
 
     public interface IRodzajeKontaktu
@@ -60,6 +66,15 @@ namespace InsERT.Moria.Klienci
     public interface IWojewodztwa
     {
         IDaneEncji<Wojewodztwo> Dane { get; }
+    }
+
+    /// <summary>
+    /// One of the company's other dictionaries used with contractors (countries, groups,
+    /// regions, price lists, employees, ...).
+    /// </summary>
+    public interface ISlownik<T> where T : ElementSlownika
+    {
+        IDaneEncji<T> Dane { get; }
     }
 
     internal class DaneEncji<T> : IDaneEncji<T>
@@ -85,6 +100,16 @@ namespace InsERT.Moria.Klienci
         }
 
         public IDaneEncji<Wojewodztwo> Dane { get; }
+    }
+
+    internal class Slownik<T> : ISlownik<T> where T : ElementSlownika
+    {
+        public Slownik(Firma firma)
+        {
+            Dane = new DaneEncji<T>(() => firma.Slowniki.OfType<T>());
+        }
+
+        public IDaneEncji<T> Dane { get; }
     }
 
     internal class RodzajeKontaktu : IRodzajeKontaktu, IRodzajeKontaktuDaneDomyslne
@@ -162,12 +187,9 @@ namespace InsERT.Moria.Klienci
             return new PodmiotBO(firma, firma.MojaFirma);
         }
 
-        /// <summary>
-        /// A new, unsaved contractor; it is stored by its first successful Zapisz.
-        /// </summary>
-        internal PodmiotBO Utworz(Podmiot nowy)
+        public IPodmiot Utworz(RodzajPodmiotu rodzaj)
         {
-            return new PodmiotBO(firma, null, nowy);
+            return new PodmiotBO(firma, null, new Podmiot { Rodzaj = rodzaj });
         }
     }
 

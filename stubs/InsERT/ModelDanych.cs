@@ -3,6 +3,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using InsERT.Moria.Klienci;
+using InsERT.Moria.PolaWlasne2;
 using InsERT.Moria.Sfera;
 using InsERT.Mox.Validation;
 
@@ -85,6 +87,101 @@ namespace InsERT.Moria.ModelDanych
     {
     }
 
+    public class Panstwo : ElementSlownika
+    {
+        /// <summary>
+        /// The ISO code, e.g. "DE"; also the prefix of the country's EU VAT numbers.
+        /// </summary>
+        public string Kod { get; set; } = "";
+        public bool CzlonekUE { get; set; }
+    }
+
+    public class GrupaPodmiotow : ElementSlownika
+    {
+    }
+
+    public class Region : ElementSlownika
+    {
+    }
+
+    public class Flaga : ElementSlownika
+    {
+    }
+
+    public class Cennik : ElementSlownika
+    {
+    }
+
+    public class Rabat : ElementSlownika
+    {
+    }
+
+    public class FormaPlatnosci : ElementSlownika
+    {
+    }
+
+    public class SposobDostawy : ElementSlownika
+    {
+    }
+
+    /// <summary>
+    /// A kind of commercial transaction (domestic, intra-EU, export, ...), for sales or purchases.
+    /// </summary>
+    public class RodzajTransakcji : ElementSlownika
+    {
+    }
+
+    public class ZrodloPozyskania : ElementSlownika
+    {
+    }
+
+    public class Istotnosc : ElementSlownika
+    {
+    }
+
+    /// <summary>
+    /// How the message kept with a contractor is shown when the contractor is picked.
+    /// </summary>
+    public class FormaKomunikatu : ElementSlownika
+    {
+    }
+
+    /// <summary>
+    /// An employee of the company; employees are the contractors' caretakers (opiekunowie).
+    /// </summary>
+    public class Pracownik : ElementSlownika
+    {
+    }
+
+    /// <summary>
+    /// The kind of a contractor, chosen when it is created.
+    /// </summary>
+    public enum RodzajPodmiotu
+    {
+        Firma,
+        Osoba,
+        Wspolnik,
+        Pracownik,
+        OrganPodatkowy,
+        Zus,
+        FunduszPromocji,
+        PodmiotCesyjny,
+        InstytucjaFinansowa,
+        Komornik,
+        InnaInstytucja
+    }
+
+    /// <summary>
+    /// Whether the contractor's documents are computed from net or gross prices; WedlugFirmy
+    /// follows the company's setting.
+    /// </summary>
+    public enum SposobLiczeniaDokumentu
+    {
+        WedlugFirmy,
+        OdNetto,
+        OdBrutto
+    }
+
     public class Sygnatura : Encja
     {
         public string PelnaSygnatura { get; set; } = "";
@@ -92,10 +189,109 @@ namespace InsERT.Moria.ModelDanych
 
     public class Podmiot : Encja
     {
+        public Podmiot()
+        {
+            AdresPodstawowy = new Adres();
+            AdresPodstawowy.Szczegoly = new AdresSzczegoly { Adres = AdresPodstawowy };
+        }
+
+        public RodzajPodmiotu Rodzaj { get; set; }
         public string NazwaSkrocona { get; set; } = "";
+
+        /// <summary>
+        /// The full name.
+        /// </summary>
+        public string Nazwa { get; set; } = "";
+
+        /// <summary>
+        /// First name and surname of a natural person.
+        /// </summary>
+        public string Imie { get; set; } = "";
+        public string Nazwisko { get; set; } = "";
+
         public string NIP { get; set; } = "";
         public string NIPUE { get; set; } = "";
+
+        /// <summary>
+        /// The EU country of NIPUE.
+        /// </summary>
+        public Panstwo NIPUEPanstwo { get; set; }
+
+        public string REGON { get; set; } = "";
+        public string PESEL { get; set; } = "";
+        public string KRS { get; set; } = "";
+        public string GLN { get; set; } = "";
         public Sygnatura Sygnatura { get; set; } = new Sygnatura();
+
+        /// <summary>
+        /// The main address (with its country).
+        /// </summary>
+        public Adres AdresPodstawowy { get; set; }
+
+        public bool Aktywny { get; set; } = true;
+        public string Uwagi { get; set; } = "";
+        public Flaga Flaga { get; set; }
+        public Region Region { get; set; }
+        public GrupaPodmiotow Grupa { get; set; }
+
+        public bool ZgodaPrzetwarzanieDanychOsobowych { get; set; }
+        public bool ZgodaPrzetwarzanieDanychWCelachMarketingowych { get; set; }
+        public bool ZgodaKomunikacjaElektroniczna { get; set; }
+        public bool ZgodaNewsletterVendero { get; set; }
+        public bool NieWysylajInformacji { get; set; }
+
+        // Sale terms.
+        public Cennik CennikGlowny { get; set; }
+        public Cennik CennikDodatkowy { get; set; }
+        public Rabat DomyslnyRabat { get; set; }
+        public decimal DomyslnyRabatProcent { get; set; }
+        public bool NegocjacjaCeny { get; set; }
+        public bool MetodaKasowa { get; set; }
+        public FormaPlatnosci FormaPlatnosci { get; set; }
+        public Waluta DomyslnaWaluta { get; set; }
+        public SposobDostawy SposobDostawy { get; set; }
+        public SposobLiczeniaDokumentu DokumentLiczony { get; set; }
+        public RodzajTransakcji TransakcjaSprzedazy { get; set; }
+        public RodzajTransakcji TransakcjaZakupu { get; set; }
+        public bool OplataCukrowa { get; set; }
+
+        // Merchant credit; terms are in days.
+        public bool KredytKupieckiZezwalaj { get; set; }
+        public FormaPlatnosci KredytKupieckiForma { get; set; }
+        public bool KredytKupieckiDomyslny { get; set; }
+        public int KredytKupieckiMaksTerminPlatnosci { get; set; }
+        public int KredytKupieckiTerminPlatnosciSprzedaz { get; set; }
+        public int KredytKupieckiTerminPlatnosciZakup { get; set; }
+        public decimal MaksWartoscKredytu { get; set; }
+        public int MaksLiczbaNiesplaconychDokumentow { get; set; }
+        public int MaksLiczbaDniSpoznien { get; set; }
+
+        // Relations.
+        public DateTime? DataPozyskania { get; set; }
+        public ZrodloPozyskania ZrodloPozyskania { get; set; }
+        public Istotnosc Istotnosc { get; set; }
+
+        // The message shown when the contractor is picked.
+        public bool KomunikatWyswietlaj { get; set; }
+        public string KomunikatTekst { get; set; } = "";
+        public FormaKomunikatu KomunikatForma { get; set; }
+        public DateTime? KomunikatWyswietlajOd { get; set; }
+
+        // Loyalty programme.
+        public bool UczestnikProgramuLojalnosciowego { get; set; }
+        public string NumerKartyLojalnosciowej { get; set; } = "";
+        public decimal PunktyLojalnosciowe { get; set; }
+        public DateTime? DataWydaniaKarty { get; set; }
+        public DateTime? DataWaznosciKarty { get; set; }
+
+        public ICollection<Przedstawiciel> Przedstawiciele { get; set; } = new List<Przedstawiciel>();
+
+        /// <summary>
+        /// The eight plain custom fields (Pole własne 1..8), by index 0..7.
+        /// </summary>
+        public IList<string> PolaWlasne { get; set; } = Enumerable.Repeat("", 8).ToList();
+
+        public ICollection<WartoscPolaWlasnego> PolaWlasneZaawansowane { get; set; } = new List<WartoscPolaWlasnego>();
 
         /// <summary>
         /// The digits of NIP, e.g. "123-456-32-18" gives "1234563218".
@@ -168,6 +364,7 @@ namespace InsERT.Moria.ModelDanych
         public string Miejscowosc { get; set; } = "";
         public string Poczta { get; set; } = "";
         public Wojewodztwo Wojewodztwo { get; set; }
+        public Panstwo Panstwo { get; set; }
     }
 
     public class AdresPodmiotu : Adres
@@ -183,6 +380,14 @@ namespace InsERT.Moria.ModelDanych
     {
         public Podmiot PodmiotNadrzedny { get; set; }
         public Podmiot PodmiotPodrzedny { get; set; }
+        public string IdentyfikatorWewnetrzny { get; set; } = "";
+
+        /// <summary>
+        /// The main contractor pays for the branch's documents.
+        /// </summary>
+        public bool Platnik { get; set; }
+        public bool StosujCenyOddzialu { get; set; }
+        public RodzajPowiazaniaPodmiotu Rodzaj { get; set; }
     }
 
     public class Branza : ElementSlownika
@@ -193,9 +398,14 @@ namespace InsERT.Moria.ModelDanych
     {
     }
 
+    /// <summary>
+    /// A picture kept with the contractor; Glowne marks its main picture.
+    /// </summary>
     public class MediumPodmiotu : Encja
     {
         public string Sciezka { get; set; } = "";
+        public string Nazwa { get; set; } = "";
+        public bool Glowne { get; set; }
     }
 
     public class Notatka : Encja
@@ -205,5 +415,22 @@ namespace InsERT.Moria.ModelDanych
 
     public class OpiekunPodmiotu : Encja
     {
+        public Pracownik Pracownik { get; set; }
+    }
+
+    public class Przedstawiciel : Encja
+    {
+        public string Imie { get; set; } = "";
+        public string Nazwisko { get; set; } = "";
+    }
+
+    /// <summary>
+    /// The contractor's value of one advanced custom field: a string, decimal, DateTime or bool
+    /// as the field's Typ says.
+    /// </summary>
+    public class WartoscPolaWlasnego : Encja
+    {
+        public IZaawansowanePoleWlasne Pole { get; set; }
+        public object Wartosc { get; set; }
     }
 }

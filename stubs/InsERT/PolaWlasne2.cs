@@ -1,13 +1,31 @@
 // Stand-in for InsERT nexo PRO's Sfera SDK (not the real library): advanced custom fields.
 using System.Collections.Generic;
 using System.Linq;
+using InsERT.Moria.ModelDanych;
 using InsERT.Moria.Sfera;
 
 namespace InsERT.Moria.PolaWlasne2
 {
+    public enum TypPolaWlasnego
+    {
+        Tekst,
+        Liczba,
+        Data,
+        TakNie
+    }
+
     public interface IZaawansowanePoleWlasne
     {
         string Nazwa { get; }
+        TypPolaWlasnego Typ { get; }
+    }
+
+    /// <summary>
+    /// An advanced custom field defined in the company; contractors refer to it, never copy it.
+    /// </summary>
+    internal class ZaawansowanePoleWlasne : ElementSlownika, IZaawansowanePoleWlasne
+    {
+        public TypPolaWlasnego Typ { get; set; }
     }
 
     public interface IZaawansowanePolaWlasne

@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using InsERT.Moria.DaneDomyslne;
 using InsERT.Moria.Klienci;
 using InsERT.Moria.ModelDanych;
@@ -11,6 +12,9 @@ using InsERT.Moria.PolaWlasne2;
 using InsERT.Moria.Waluty;
 using InsERT.Mox.Product;
 using Microsoft.Data.SqlClient;
+
+// Tests may define data a real company could hold (e.g. advanced custom fields), never bypass a rule.
+[assembly: InternalsVisibleTo("Nexo_Import_Kontrahentow_XLS.Tests")]
 
 namespace InsERT.Moria.Sfera
 {
@@ -67,6 +71,21 @@ namespace InsERT.Moria.Sfera
             [typeof(IWaluty)] = u => new Waluty.Waluty(u.Firma),
             [typeof(IWojewodztwa)] = u => new Wojewodztwa(u.Firma),
             [typeof(IZaawansowanePolaWlasne)] = u => new ZaawansowanePolaWlasne(u.Firma),
+            [typeof(ISlownik<Panstwo>)] = u => new Slownik<Panstwo>(u.Firma),
+            [typeof(ISlownik<GrupaPodmiotow>)] = u => new Slownik<GrupaPodmiotow>(u.Firma),
+            [typeof(ISlownik<Region>)] = u => new Slownik<Region>(u.Firma),
+            [typeof(ISlownik<Flaga>)] = u => new Slownik<Flaga>(u.Firma),
+            [typeof(ISlownik<Cecha>)] = u => new Slownik<Cecha>(u.Firma),
+            [typeof(ISlownik<Branza>)] = u => new Slownik<Branza>(u.Firma),
+            [typeof(ISlownik<Pracownik>)] = u => new Slownik<Pracownik>(u.Firma),
+            [typeof(ISlownik<Cennik>)] = u => new Slownik<Cennik>(u.Firma),
+            [typeof(ISlownik<Rabat>)] = u => new Slownik<Rabat>(u.Firma),
+            [typeof(ISlownik<FormaPlatnosci>)] = u => new Slownik<FormaPlatnosci>(u.Firma),
+            [typeof(ISlownik<SposobDostawy>)] = u => new Slownik<SposobDostawy>(u.Firma),
+            [typeof(ISlownik<RodzajTransakcji>)] = u => new Slownik<RodzajTransakcji>(u.Firma),
+            [typeof(ISlownik<ZrodloPozyskania>)] = u => new Slownik<ZrodloPozyskania>(u.Firma),
+            [typeof(ISlownik<Istotnosc>)] = u => new Slownik<Istotnosc>(u.Firma),
+            [typeof(ISlownik<FormaKomunikatu>)] = u => new Slownik<FormaKomunikatu>(u.Firma),
         };
 
         internal Uchwyt(DanePolaczenia dane, ProductId produkt, Firma firma)
@@ -152,6 +171,11 @@ namespace InsERT.Moria.Sfera
         public List<TypAdresu> TypyAdresow { get; }
         public List<IZaawansowanePoleWlasne> PolaWlasneZaawansowane { get; } = new List<IZaawansowanePoleWlasne>();
 
+        /// <summary>
+        /// The entries of every ISlownik dictionary, told apart by their type.
+        /// </summary>
+        public List<ElementSlownika> Slowniki { get; } = new List<ElementSlownika>();
+
         public Firma()
         {
             Waluty = Slownik(
@@ -170,6 +194,35 @@ namespace InsERT.Moria.Sfera
             RodzajeKontaktu = Slownik(new[] { "Telefon", "E-mail", "GG", "Fax", "Skype", "Strona internetowa" }
                 .Select(n => new RodzajKontaktu { Nazwa = n }).ToArray());
             TypyAdresow = Slownik(new TypAdresu { Nazwa = "Korespondencyjny" }, new TypAdresu { Nazwa = "Do wysyłki" });
+            Slowniki.AddRange(Slownik(
+                new Panstwo { Nazwa = "Polska", Kod = "PL", CzlonekUE = true },
+                new Panstwo { Nazwa = "Niemcy", Kod = "DE", CzlonekUE = true },
+                new Panstwo { Nazwa = "Czechy", Kod = "CZ", CzlonekUE = true },
+                new Panstwo { Nazwa = "Słowacja", Kod = "SK", CzlonekUE = true },
+                new Panstwo { Nazwa = "Litwa", Kod = "LT", CzlonekUE = true },
+                new Panstwo { Nazwa = "Austria", Kod = "AT", CzlonekUE = true },
+                new Panstwo { Nazwa = "Francja", Kod = "FR", CzlonekUE = true },
+                new Panstwo { Nazwa = "Holandia", Kod = "NL", CzlonekUE = true },
+                new Panstwo { Nazwa = "Włochy", Kod = "IT", CzlonekUE = true },
+                new Panstwo { Nazwa = "Hiszpania", Kod = "ES", CzlonekUE = true },
+                new Panstwo { Nazwa = "Wielka Brytania", Kod = "GB" },
+                new Panstwo { Nazwa = "Ukraina", Kod = "UA" },
+                new Panstwo { Nazwa = "Stany Zjednoczone", Kod = "US" }));
+            Wpisy<GrupaPodmiotow>("Odbiorcy", "Dostawcy", "Odbiorcy hurtowi", "Odbiorcy detaliczni");
+            Wpisy<Region>("Północ", "Południe", "Wschód", "Zachód", "Centrum");
+            Wpisy<Flaga>("Czerwona", "Zielona", "Niebieska", "Żółta");
+            Wpisy<Cecha>("Stały klient", "VIP", "Eksport", "Nie sprzedawać");
+            Wpisy<Branza>("Handel", "Usługi", "Produkcja", "Budownictwo", "Transport");
+            Wpisy<Pracownik>("Szef", "Anna Nowak", "Piotr Wiśniewski", "Katarzyna Zielińska");
+            Wpisy<Cennik>("Podstawowy", "Hurtowy", "Detaliczny");
+            Wpisy<Rabat>("Rabat stałego klienta", "Rabat hurtowy");
+            Wpisy<FormaPlatnosci>("Gotówka", "Przelew", "Karta płatnicza", "Pobranie", "Kredyt kupiecki");
+            Wpisy<SposobDostawy>("Odbiór osobisty", "Kurier", "Poczta Polska", "Transport własny");
+            Wpisy<RodzajTransakcji>("Sprzedaż krajowa", "Wewnątrzwspólnotowa dostawa towarów", "Eksport towarów",
+                "Zakup krajowy", "Wewnątrzwspólnotowe nabycie towarów", "Import towarów");
+            Wpisy<ZrodloPozyskania>("Polecenie", "Strona internetowa", "Targi", "Reklama");
+            Wpisy<Istotnosc>("Niska", "Średnia", "Wysoka");
+            Wpisy<FormaKomunikatu>("Informacja", "Ostrzeżenie", "Pytanie");
 
             MojaFirma = new Podmiot { NazwaSkrocona = "Moja firma" };
             MojaFirma.Sygnatura.PelnaSygnatura = "MOJA FIRMA";
@@ -179,6 +232,23 @@ namespace InsERT.Moria.Sfera
         public void NadajId(Encja encja)
         {
             encja.Id = ++ostatnieId;
+        }
+
+        /// <summary>
+        /// Defines an advanced custom field of contractors, as the company's administrator can
+        /// in nexo; a new company has none.
+        /// </summary>
+        internal IZaawansowanePoleWlasne ZdefiniujPoleWlasne(string nazwa, TypPolaWlasnego typ)
+        {
+            var pole = new ZaawansowanePoleWlasne { Nazwa = nazwa, Typ = typ };
+            NadajId(pole);
+            PolaWlasneZaawansowane.Add(pole);
+            return pole;
+        }
+
+        private void Wpisy<T>(params string[] nazwy) where T : ElementSlownika, new()
+        {
+            Slowniki.AddRange(Slownik(nazwy.Select(n => new T { Nazwa = n }).ToArray()));
         }
 
         private List<T> Slownik<T>(params T[] elementy) where T : Encja
