@@ -6,10 +6,6 @@ namespace ApiNexoDodatki
     /// </summary>
     public class DaneDodatku
     {
-        public DaneDodatku()
-        {
-        }
-
         public DaneDodatku(string symbol, string wersja)
         {
             Symbol = symbol;

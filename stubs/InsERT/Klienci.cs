@@ -54,13 +54,11 @@ namespace InsERT.Moria.Klienci
     public interface IRodzajeKontaktu
     {
         IRodzajeKontaktuDaneDomyslne DaneDomyslne { get; }
-        IDaneEncji<RodzajKontaktu> Dane { get; }
     }
 
     public interface ITypyAdresu
     {
         ITypyAdresowDaneDomyslne DaneDomyslne { get; }
-        IDaneEncji<TypAdresu> Dane { get; }
     }
 
     public interface IWojewodztwa
@@ -119,10 +117,8 @@ namespace InsERT.Moria.Klienci
         public RodzajeKontaktu(Firma firma)
         {
             this.firma = firma;
-            Dane = new DaneEncji<RodzajKontaktu>(() => firma.RodzajeKontaktu);
         }
 
-        public IDaneEncji<RodzajKontaktu> Dane { get; }
         public IRodzajeKontaktuDaneDomyslne DaneDomyslne => this;
         public RodzajKontaktu Telefon => firma.RodzajeKontaktu[0];
         public RodzajKontaktu Email => firma.RodzajeKontaktu[1];
@@ -139,10 +135,8 @@ namespace InsERT.Moria.Klienci
         public TypyAdresu(Firma firma)
         {
             this.firma = firma;
-            Dane = new DaneEncji<TypAdresu>(() => firma.TypyAdresow);
         }
 
-        public IDaneEncji<TypAdresu> Dane { get; }
         public ITypyAdresowDaneDomyslne DaneDomyslne => this;
         public TypAdresu Korespondencyjny => firma.TypyAdresow[0];
         public TypAdresu DoWysylki => firma.TypyAdresow[1];
@@ -285,7 +279,7 @@ namespace InsERT.Moria.Klienci
 
         public OdbiorcaPodmiotu DodajOdbiorce(Podmiot oddzial)
         {
-            var odbiorca = new OdbiorcaPodmiotu { PodmiotNadrzedny = Dane, PodmiotPodrzedny = oddzial };
+            var odbiorca = new OdbiorcaPodmiotu { PodmiotPodrzedny = oddzial };
             Dane.PodmiotyPodrzedne.Add(odbiorca);
             return odbiorca;
         }

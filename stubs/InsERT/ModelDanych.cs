@@ -19,13 +19,11 @@ namespace InsERT.Moria.ModelDanych
         public int Id { get; internal set; }
 
         [PozaStanem]
-        private List<IDataError> bledy = new List<IDataError>();
-        [PozaStanem]
         private List<KeyValuePair<string, string>> bledyPol = new List<KeyValuePair<string, string>>();
 
         public IEnumerable<IDataError> Errors
         {
-            get { return bledy; }
+            get { return Enumerable.Empty<IDataError>(); }
         }
 
         public ILookup<string, string> MemberErrors
@@ -35,18 +33,12 @@ namespace InsERT.Moria.ModelDanych
 
         internal bool MaBledy
         {
-            get { return bledy.Count > 0 || bledyPol.Count > 0; }
+            get { return bledyPol.Count > 0; }
         }
 
         internal void WyczyscBledy()
         {
-            bledy = new List<IDataError>();
             bledyPol = new List<KeyValuePair<string, string>>();
-        }
-
-        internal void DodajBlad(string komunikat)
-        {
-            bledy.Add(new DataError(komunikat));
         }
 
         internal void DodajBladPola(string komunikat, string pole)
@@ -378,7 +370,6 @@ namespace InsERT.Moria.ModelDanych
     /// </summary>
     public class OdbiorcaPodmiotu : Encja
     {
-        public Podmiot PodmiotNadrzedny { get; set; }
         public Podmiot PodmiotPodrzedny { get; set; }
         public string IdentyfikatorWewnetrzny { get; set; } = "";
 

@@ -32,21 +32,6 @@ namespace InsERT.Mox.Validation
         IEnumerable<IDataError> Errors { get; }
         ILookup<string, string> MemberErrors { get; }
     }
-
-    public class DataError : IDataError
-    {
-        private readonly string komunikat;
-
-        public DataError(string komunikat)
-        {
-            this.komunikat = komunikat;
-        }
-
-        public override string ToString()
-        {
-            return komunikat;
-        }
-    }
 }
 
 namespace InsERT.Mox.BusinessObjects

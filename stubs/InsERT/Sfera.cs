@@ -45,11 +45,14 @@ namespace InsERT.Moria.Sfera
 
     public class MenedzerPolaczen
     {
+        /// <summary>
+        /// The stand-in's company is the same for every product, so produkt is not used.
+        /// </summary>
         public Uchwyt Polacz(DanePolaczenia dane, ProductId produkt)
         {
             if (dane == null)
                 throw new ArgumentNullException(nameof(dane));
-            return new Uchwyt(dane, produkt, new Firma());
+            return new Uchwyt(dane, new Firma());
         }
     }
 
@@ -60,8 +63,6 @@ namespace InsERT.Moria.Sfera
     {
         private readonly DanePolaczenia dane;
         internal Firma Firma { get; }
-        internal ProductId Produkt { get; }
-        internal string ZalogowanyOperator { get; private set; }
 
         private static readonly Dictionary<Type, Func<Uchwyt, object>> obiekty = new Dictionary<Type, Func<Uchwyt, object>>
         {
@@ -88,10 +89,9 @@ namespace InsERT.Moria.Sfera
             [typeof(ISlownik<FormaKomunikatu>)] = u => new Slownik<FormaKomunikatu>(u.Firma),
         };
 
-        internal Uchwyt(DanePolaczenia dane, ProductId produkt, Firma firma)
+        internal Uchwyt(DanePolaczenia dane, Firma firma)
         {
             this.dane = dane;
-            Produkt = produkt;
             Firma = firma;
         }
 
@@ -109,10 +109,7 @@ namespace InsERT.Moria.Sfera
 
         public bool ZalogujOperatora(string login, string haslo)
         {
-            if (!SprawdzHaslo(login, haslo))
-                return false;
-            ZalogowanyOperator = login;
-            return true;
+            return SprawdzHaslo(login, haslo);
         }
 
         /// <summary>
@@ -136,9 +133,11 @@ namespace InsERT.Moria.Sfera
             return new SqlConnection(sb.ConnectionString);
         }
 
+        /// <summary>
+        /// The in-memory company holds nothing to release.
+        /// </summary>
         public void Dispose()
         {
-            ZalogowanyOperator = null;
         }
     }
 
