@@ -735,7 +735,7 @@ namespace Nexo_Import_Kontrahentow_XLS
 
         private void importWorker_ProgressChanged(object? sender, ProgressChangedEventArgs e)
         {
-            if (progressBar.Value > 0 && progressBar.Value <= 100)
+            if (progressBar.Value <= 100)
             {
                 progressBar.Value = e.ProgressPercentage >= 100 ? 100 : e.ProgressPercentage;
             }

@@ -457,7 +457,7 @@ namespace Nexo_Import_Kontrahentow_XLS
         {
             // The bar is only moved when its value is already within 1..100; the result is clamped
             // at 100.
-            if (progressBar.Value > 0 && progressBar.Value <= 100)
+            if (progressBar.Value <= 100)
             {
                 progressBar.Value = e.ProgressPercentage >= 100 ? 100 : e.ProgressPercentage;
             }

@@ -356,7 +356,7 @@ namespace Nexo_Import_Kontrahentow_XLS
         {
             // The bar is only moved once it is already between 1 and 100, so a bar left at 0 stays
             // at 0 until completion.
-            if (progressBar.Value > 0 && progressBar.Value <= 100)
+            if (progressBar.Value <= 100)
                 progressBar.Value = e.ProgressPercentage >= 100 ? 100 : e.ProgressPercentage;
 
             WynikOperacji wynik = e.UserState as WynikOperacji;

@@ -349,7 +349,7 @@ namespace Nexo_Import_Kontrahentow_XLS
                     arkuszeCombo.SelectedIndex = 0;
                 }
 
-                string arkusz = arkuszeCombo.Text;
+                string arkusz = arkuszeCombo.SelectedItem.ToString();
                 OleDbDataAdapter da = new OleDbDataAdapter("select * from [" + arkusz + "]", excelConn);
                 DataSet myDataSet = new DataSet();
                 da.Fill(myDataSet, "[" + arkusz + "]");

@@ -28,8 +28,8 @@ namespace Nexo_Import_Kontrahentow_XLS
         public static string LinkAllInclusive { get; } = "http://www.vendor.example/sklep/all_inclusive_nexo.html";
         public static string PromoLink { get; } = "http://www.vendor.example/promocje/nexo_import_kh_xls.html";
 
-        public static string GusGetterUrl { get; } = "https://gus.vendor.example/api/podmiot";
-        public static string GusGetterToken { get; } = "";
+        public static string GusGetterUrl => Properties.Settings.Default.GusGetterUrl;
+        public static string GusGetterToken => Properties.Settings.Default.GusGetterToken;
 
         public static ApiZenrilor ApiZenrilor { get; } = new ApiZenrilor();
 

@@ -25,7 +25,7 @@ namespace Nexo_Import_Kontrahentow_XLS
         public string Nazwa { get; set; }
         public string Bledy { get; set; }
         public EStatusOperacji Status { get; set; }
-        public ERodzajOperacji RodzajOperacji { get; set; }
+        public ERodzajOperacji RodzajOperacji { get; set; } = WyszukiwaczUstawienia.RodzajOperacji;
         public int WierszExcela { get; set; }
 
         public WynikOperacji()

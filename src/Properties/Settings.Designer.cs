@@ -263,7 +263,7 @@ namespace Nexo_Import_Kontrahentow_XLS.Properties {
         
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        [global::System.Configuration.DefaultSettingValueAttribute("Symbol")]
         public string UI_RozpoznajWg {
             get {
                 return ((string)(this["UI_RozpoznajWg"]));
@@ -294,6 +294,30 @@ namespace Nexo_Import_Kontrahentow_XLS.Properties {
             }
             set {
                 this["timer_Czas"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://127.0.0.1:5187/api/podmiot")]
+        public string GusGetterUrl {
+            get {
+                return ((string)(this["GusGetterUrl"]));
+            }
+            set {
+                this["GusGetterUrl"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string GusGetterToken {
+            get {
+                return ((string)(this["GusGetterToken"]));
+            }
+            set {
+                this["GusGetterToken"] = value;
             }
         }
     }

@@ -1,12 +1,15 @@
 // Stand-in for the maker's add-on library ApiNexoDodatki: the client of the maker's licence/API server,
-// here a licence server that always refuses and whose other services are unreachable (not the real library).
+// here a licence server that always refuses, a receiving service that keeps what WyslijLog sends in
+// %APPDATA%\ApiNexoDodatki\zgloszenia.txt, and other services that are unreachable (not the real library).
 using System;
+using System.IO;
 
 namespace ApiNexoDodatki
 {
     /// <summary>
     /// Klient serwera licencji producenta. Zastępnik zawsze odmawia licencji (brak klucza, licencja wygasła),
-    /// a pozostałe usługi producenta zgłaszają wyjątek, bo są w zastępniku niedostępne.
+    /// WyslijLog dopisuje zgłoszenie do pliku w danych aplikacji użytkownika, a pozostałe usługi producenta
+    /// zgłaszają wyjątek, bo są w zastępniku niedostępne.
     /// Żadne ustawienie, data ani argument nie daje ważnej licencji.
     /// </summary>
     public class ApiZenrilor
@@ -34,9 +37,16 @@ namespace ApiNexoDodatki
             throw SerwerNiedostepny();
         }
 
+        /// <summary>
+        /// Okna zgłoszeń podają w "host" rodzaj zgłoszenia, a w "bazaLubOpis" jego tekst.
+        /// </summary>
         public void WyslijLog(string symbol, string nip, string wersja, string ip, string host, string bazaLubOpis)
         {
-            throw SerwerNiedostepny();
+            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ApiNexoDodatki");
+            Directory.CreateDirectory(folder);
+            File.AppendAllText(Path.Combine(folder, "zgloszenia.txt"),
+                DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " | " + symbol + " | NIP " + nip + " | wersja " + wersja
+                + " | IP " + ip + " | " + host + Environment.NewLine + bazaLubOpis + Environment.NewLine + "----" + Environment.NewLine);
         }
 
         // Licencja bez klucza i wygasła: aplikacja traktuje ją jako brak licencji.
