@@ -455,8 +455,7 @@ namespace Nexo_Import_Kontrahentow_XLS
 
         private void updateWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
-            // The bar is only moved when its value is already within 1..100; the result is clamped
-            // at 100.
+            // The bar is moved while its value is at most 100; the result is clamped at 100.
             if (progressBar.Value <= 100)
             {
                 progressBar.Value = e.ProgressPercentage >= 100 ? 100 : e.ProgressPercentage;

@@ -354,8 +354,7 @@ namespace Nexo_Import_Kontrahentow_XLS
 
         private void updImpWorker_ProgressChanged(object sender, System.ComponentModel.ProgressChangedEventArgs e)
         {
-            // The bar is only moved once it is already between 1 and 100, so a bar left at 0 stays
-            // at 0 until completion.
+            // The bar is moved while its value is at most 100; the result is clamped at 100.
             if (progressBar.Value <= 100)
                 progressBar.Value = e.ProgressPercentage >= 100 ? 100 : e.ProgressPercentage;
 
