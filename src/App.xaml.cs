@@ -22,6 +22,13 @@ namespace Nexo_Import_Kontrahentow_XLS
             base.OnStartup(e);
             // Windows-1250 and ISO-8859-2 files are read through the code-page encodings.
             Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+            // The settings of an earlier version are carried over once, before anything reads them.
+            if (Nexo_Import_Kontrahentow_XLS.Properties.Settings.Default.wymagaAktualizacji)
+            {
+                Nexo_Import_Kontrahentow_XLS.Properties.Settings.Default.Upgrade();
+                Nexo_Import_Kontrahentow_XLS.Properties.Settings.Default.wymagaAktualizacji = false;
+                Nexo_Import_Kontrahentow_XLS.Properties.Settings.Default.Save();
+            }
 
             if (e.Args.Any(a => a.StartsWith("-")))
             {

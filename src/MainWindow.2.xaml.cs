@@ -677,7 +677,7 @@ namespace Nexo_Import_Kontrahentow_XLS
                             // to null afterwards keeps this row's errors from showing up in the
                             // next row.
                             Rozszerzenia.WypiszBledy(podmiot);
-                            wynikDzialaniaBG.Bledy = Rozszerzenia.getBledy();
+                            wynikDzialaniaBG.Bledy += Rozszerzenia.getBledy();
                             Rozszerzenia.bledy = null;
                             podmiot.Dispose();
                         }

@@ -87,7 +87,7 @@ namespace Nexo_Import_Kontrahentow_XLS
                     }
 
                     // Sprawdzanie czy zaznaczono pobieranie danych z GUS a nie ma pola NIP na schemacie
-                    if (aktualizujZGusCheckBox.IsChecked == true && !poleNIPnaSchemacie)
+                    if (aktualizujZGusCheckBox.IsChecked == true && !poleNIPnaSchemacie && sender != null)
                     {
                         if(MessageBoxResult.Yes == MessageBox.Show("Wybrano opcję pobierania danych z GUS, ale nie zaznaczono na schemacie pola \"NIP\" koniecznego do pobrania tych danych z GUS. Bez wskazania danych z numerem NIP podmiotu nie pobiorą się żadne dane z GUS.\n\nCzy chcesz wskazać na schemacie kolumnę z numerem NIP podmiotu przed procesem importu?", "Czy chcesz wybrać kolumnę z numerem NIP?", MessageBoxButton.YesNo, MessageBoxImage.Warning))
                             zapytajoPoleNIP = true;
@@ -383,6 +383,7 @@ namespace Nexo_Import_Kontrahentow_XLS
                             podmiot.WycofajZmiany();
                             podmiot.Usun();
                             wynikDzialaniaBG.Status = EStatusOperacji.Usunieto;
+                            podmiot.Dispose();
                         }
                         else
                         {
@@ -398,7 +399,7 @@ namespace Nexo_Import_Kontrahentow_XLS
                                 // Save errors are collected through a shared static buffer filled
                                 // by WypiszBledy. It is reset after reading so the next row starts
                                 // empty.
-                                wynikDzialaniaBG.Bledy = Rozszerzenia.getBledy();
+                                wynikDzialaniaBG.Bledy += Rozszerzenia.getBledy();
                                 Rozszerzenia.bledy = null;
                                 podmiot.Dispose();
                             }

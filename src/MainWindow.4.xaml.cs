@@ -77,11 +77,10 @@ namespace Nexo_Import_Kontrahentow_XLS
             {
                 try
                 {
-                    // Versions are compared as integers after removing the dots, so "1.2.10"
-                    // becomes 1210 and "1.3.0" becomes 130; a parse error leaves the label
-                    // unchanged.
-                    int wersja = int.Parse(UstawieniaGlobalne.Wersja.Replace(".", ""));
-                    int wersjaOnline = int.Parse(UstawieniaGlobalne.InfoOWersji[0].Replace(".", ""));
+                    // Versions are compared part by part, so "1.2.10" is older than "1.3.0"; a
+                    // parse error leaves the label unchanged.
+                    Version wersja = Version.Parse(UstawieniaGlobalne.Wersja);
+                    Version wersjaOnline = Version.Parse(UstawieniaGlobalne.InfoOWersji[0]);
                     if (wersjaOnline == wersja)
                         labelWersja.Foreground = System.Windows.Media.Brushes.DarkGreen;
                     else if (wersja < wersjaOnline)
@@ -295,6 +294,7 @@ namespace Nexo_Import_Kontrahentow_XLS
                                 throw new SystemException("Nie można usunąć zmodyfikowanego obiektu.\n");
                             podmiot.Usun();
                             wynik.Status = EStatusOperacji.Usunieto;
+                            podmiot.Dispose();
                         }
                         else if (podmiot.Zapisz())
                         {

@@ -84,6 +84,7 @@ namespace Nexo_Import_Kontrahentow_XLS
             // rather than the seat-limit message below.
             if (!Sfera.SprawdzHaslo(login, loginPass))
             {
+                Sfera.Dispose();
                 throw new ArgumentException("Nieprawidłowa nazwa lub hasło użytkownika.");
             }
 
@@ -94,6 +95,7 @@ namespace Nexo_Import_Kontrahentow_XLS
             // zalogowanie operatora
             if (!Sfera.ZalogujOperatora(login, loginPass))
             {
+                Sfera.Dispose();
                 throw new ArgumentException("Nie udało się zalogować mimo poprawnego hasła.\n\nByć może przekroczono" +
                     " liczbę stanowisk.");
             }
@@ -162,8 +164,10 @@ namespace Nexo_Import_Kontrahentow_XLS
                     sciezkaTextBox.Text = openFileDialog1.FileName;
                     nazwaWczytanegoPliku = openFileDialog1.SafeFileName;
                     wczytajButton.IsEnabled = true;
-                    if (openFileDialog1.OpenFile() != null)
+                    Stream plik = openFileDialog1.OpenFile();
+                    if (plik != null)
                     {
+                        plik.Dispose();
                         arkuszeCombo.Items.Clear();
                         // The file is loaded right after it is chosen. The sheet combo is cleared
                         // first so the loaders fill it again with the sheets of the new file.
@@ -333,6 +337,7 @@ namespace Nexo_Import_Kontrahentow_XLS
                 // IMEX=1 makes the ACE provider read columns of mixed type as text. HDR=YES takes
                 // the first row as column names.
                 conString = @"Provider=Microsoft.ACE.OLEDB.12.0; data source=" + source + "; Extended Properties=\"Excel 8.0;HDR=YES;IMEX=1\"";
+                excelConn?.Dispose();
                 excelConn = new OleDbConnection(conString);
                 excelConn.Open();
                 ds = excelConn.GetOleDbSchemaTable(System.Data.OleDb.OleDbSchemaGuid.Tables, null);
@@ -354,13 +359,14 @@ namespace Nexo_Import_Kontrahentow_XLS
                 DataSet myDataSet = new DataSet();
                 da.Fill(myDataSet, "[" + arkusz + "]");
                 // The OLE DB connection is closed after the read, which leaves the Excel file
-                // free. The object itself is disposed when the window closes.
+                // free. The object itself is disposed when the window closes or the next XLS file is read.
                 excelConn.Close();
                 dTable = myDataSet.Tables["[" + arkusz + "]"];
                 PrzyporzadkujPolaDoKolumn();
             }
             catch (Exception ex)
             {
+                excelConn?.Close();
                 if (wyswietlajMessageBox)
                 {
                     MessageBox.Show(ex.Message);

@@ -550,8 +550,10 @@ namespace Nexo_Import_Kontrahentow_XLS
             if (webBrowser != null)
             {
                 e.Cancel = true;
-                // The address to open is taken from the browser control's status text.
-                Process.Start(webBrowser.StatusText);
+                // The address to open is taken from the browser control's status text; only a web
+                // address is opened, in the system browser.
+                if (Uri.TryCreate(webBrowser.StatusText, UriKind.Absolute, out Uri adres) && (adres.Scheme == Uri.UriSchemeHttp || adres.Scheme == Uri.UriSchemeHttps))
+                    Process.Start(new ProcessStartInfo(adres.AbsoluteUri) { UseShellExecute = true });
             }
         }
 
@@ -632,7 +634,8 @@ namespace Nexo_Import_Kontrahentow_XLS
 
         private void textBoxPowtarzajAutoCo_TextChanged(object sender, TextChangedEventArgs e)
         {
-            if (!string.IsNullOrWhiteSpace(textBoxPowtarzajAutoCo.Text))
+            // Pasted text is not filtered by NumberValidationTextBox, so only a whole number is taken.
+            if (int.TryParse(textBoxPowtarzajAutoCo.Text, out int minuty))
             {
                 if (checkBoxAutoOperacje.IsChecked.Value)
                 {
@@ -644,7 +647,7 @@ namespace Nexo_Import_Kontrahentow_XLS
 
                 // Same minutes-to-seconds conversion as in the Checked handler, kept in step while
                 // the box is unchecked.
-                ustawionoSekund = Convert.ToInt32(textBoxPowtarzajAutoCo.Text) * 60;
+                ustawionoSekund = minuty * 60;
             }
         }
 

@@ -402,7 +402,7 @@ namespace Nexo_Import_Kontrahentow_XLS
 			}
 			catch (Exception ex)
 			{
-				wynikOperacji.Bledy = wynikOperacji.Bledy + "Błąd ustawiania pola \"Nazwa\" z GUS:" + pozRap.wiadomosc;
+				wynikOperacji.Bledy = wynikOperacji.Bledy + "Błąd ustawiania pola \"Nazwa\" z GUS: " + ex.Message + "\n";
 			}
 			try
 			{
@@ -410,7 +410,7 @@ namespace Nexo_Import_Kontrahentow_XLS
 			}
 			catch (Exception ex)
 			{
-				wynikOperacji.Bledy = wynikOperacji.Bledy + "Błąd ustawiania pola \"Nazwa Pełna\" z GUS:" + pozRap.wiadomosc;
+				wynikOperacji.Bledy = wynikOperacji.Bledy + "Błąd ustawiania pola \"Nazwa Pełna\" z GUS: " + ex.Message + "\n";
 			}
 			try
 			{
@@ -418,7 +418,7 @@ namespace Nexo_Import_Kontrahentow_XLS
 			}
 			catch (Exception ex)
 			{
-				wynikOperacji.Bledy = wynikOperacji.Bledy + "Błąd ustawiania pola \"Ulica\" z GUS:" + pozRap.wiadomosc;
+				wynikOperacji.Bledy = wynikOperacji.Bledy + "Błąd ustawiania pola \"Ulica\" z GUS: " + ex.Message + "\n";
 			}
 			try
 			{
@@ -426,7 +426,7 @@ namespace Nexo_Import_Kontrahentow_XLS
 			}
 			catch (Exception ex)
 			{
-				wynikOperacji.Bledy = wynikOperacji.Bledy + "Błąd ustawiania pola \"Nr Domu\" z GUS:" + pozRap.wiadomosc;
+				wynikOperacji.Bledy = wynikOperacji.Bledy + "Błąd ustawiania pola \"Nr Domu\" z GUS: " + ex.Message + "\n";
 			}
 			try
 			{
@@ -434,7 +434,7 @@ namespace Nexo_Import_Kontrahentow_XLS
 			}
 			catch (Exception ex)
 			{
-				wynikOperacji.Bledy = wynikOperacji.Bledy + "Błąd ustawiania pola \"Nr Lokalu\" z GUS:" + pozRap.wiadomosc;
+				wynikOperacji.Bledy = wynikOperacji.Bledy + "Błąd ustawiania pola \"Nr Lokalu\" z GUS: " + ex.Message + "\n";
 			}
 			try
 			{
@@ -442,7 +442,7 @@ namespace Nexo_Import_Kontrahentow_XLS
 			}
 			catch (Exception ex)
 			{
-				wynikOperacji.Bledy = wynikOperacji.Bledy + "Błąd ustawiania pola \"Kod pocztowy\" z GUS:" + pozRap.wiadomosc;
+				wynikOperacji.Bledy = wynikOperacji.Bledy + "Błąd ustawiania pola \"Kod pocztowy\" z GUS: " + ex.Message + "\n";
 			}
 			try
 			{
@@ -450,7 +450,7 @@ namespace Nexo_Import_Kontrahentow_XLS
 			}
 			catch (Exception ex)
 			{
-				wynikOperacji.Bledy = wynikOperacji.Bledy + "Błąd ustawiania pola \"Miejscowość\" z GUS:" + pozRap.wiadomosc;
+				wynikOperacji.Bledy = wynikOperacji.Bledy + "Błąd ustawiania pola \"Miejscowość\" z GUS: " + ex.Message + "\n";
 			}
 			try
 			{
@@ -458,7 +458,7 @@ namespace Nexo_Import_Kontrahentow_XLS
 			}
 			catch (Exception ex)
 			{
-				wynikOperacji.Bledy = wynikOperacji.Bledy + "Błąd ustawiania pola \"Poczta\" z GUS:" + pozRap.wiadomosc;
+				wynikOperacji.Bledy = wynikOperacji.Bledy + "Błąd ustawiania pola \"Poczta\" z GUS: " + ex.Message + "\n";
 			}
 			try
 			{
@@ -466,7 +466,7 @@ namespace Nexo_Import_Kontrahentow_XLS
 			}
 			catch (Exception ex)
 			{
-				wynikOperacji.Bledy = wynikOperacji.Bledy + "Błąd ustawiania pola \"Województwo\" z GUS:" + pozRap.wiadomosc;
+				wynikOperacji.Bledy = wynikOperacji.Bledy + "Błąd ustawiania pola \"Województwo\" z GUS: " + ex.Message + "\n";
 			}
 		}
 		#endregion

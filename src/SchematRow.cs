@@ -18,18 +18,16 @@ namespace Nexo_Import_Kontrahentow_XLS
                 if (_WybranePole != value)
                 {
                     _WybranePole = value;
-                    // The event name ExcelCol differs from the property name, so bindings on
-                    // WybranePole get no notification; listeners must watch ExcelCol.
-                    FirePropertyChanged("ExcelCol");
+                    FirePropertyChanged("WybranePole");
                 }
             }
         }
         public List<string> ListaPolTw
         {
             get { return _ListaPolTw; }
-            // Raises PolaTw rather than ListaPolTw, and only when a different list instance is
-            // assigned; changing items inside the same list raises nothing.
-            set { if (_ListaPolTw != value) { _ListaPolTw = value; FirePropertyChanged("PolaTw"); } }
+            // Raised only when a different list instance is assigned; changing items inside the
+            // same list raises nothing.
+            set { if (_ListaPolTw != value) { _ListaPolTw = value; FirePropertyChanged("ListaPolTw"); } }
         }
         /// <summary>
         /// Raises a PropertyChanged event passing the name of the property. 

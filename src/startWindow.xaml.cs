@@ -173,11 +173,9 @@ namespace Nexo_Import_Kontrahentow_XLS
                 {
                     try
                     {
-                        // Versions are compared as integers after removing the dots. Example:
-                        // "1.2.10" becomes 1210. Differently sized parts can compare the wrong way
-                        // round.
-                        int twojaWersja = int.Parse(UstawieniaGlobalne.Wersja.Replace(".", ""));
-                        int nowaWersja = int.Parse(UstawieniaGlobalne.InfoOWersji[0].Replace(".", ""));
+                        // Versions are compared part by part, so "1.2.10" is newer than "1.2.9".
+                        Version twojaWersja = Version.Parse(UstawieniaGlobalne.Wersja);
+                        Version nowaWersja = Version.Parse(UstawieniaGlobalne.InfoOWersji[0]);
 
                         labelWersja.ToolTip = new ToolTip();
 
@@ -646,9 +644,6 @@ namespace Nexo_Import_Kontrahentow_XLS
                 else if (radioButtonRachmistrz.IsChecked.Value) Properties.Settings.Default.program = 2;
 
                 Properties.Settings.Default.Save();
-                // Upgrade runs after Save, the same order used everywhere settings are stored in
-                // this window.
-                Properties.Settings.Default.Upgrade();
             }
             catch { }
         }
@@ -715,7 +710,6 @@ namespace Nexo_Import_Kontrahentow_XLS
             Properties.Settings.Default.autentykacje = string.Join(";", this.autentykacje.ToArray());
 
             Properties.Settings.Default.Save();
-            Properties.Settings.Default.Upgrade();
 
             ladujNipy();
         }
@@ -755,7 +749,6 @@ namespace Nexo_Import_Kontrahentow_XLS
                     Properties.Settings.Default.autentykacje = string.Join(";", this.autentykacje.ToArray());
 
                     Properties.Settings.Default.Save();
-                    Properties.Settings.Default.Upgrade();
 
                     ladujNipy();
                 }
@@ -801,8 +794,8 @@ namespace Nexo_Import_Kontrahentow_XLS
 
                         nipLicencji = textBoxNip.Text;
                         Dostosowywacz2.PorzadanaWersja = WersjaPodmiotu(podmiotyComboBox.Text);
-                        // The handler is added on every run and never removed, so repeated runs in
-                        // one session add it again.
+                        // The handler is removed again when the run completes, so repeated runs in
+                        // one session keep a single subscription.
                         Dostosowywacz2.OnPostepPrac += Dostosowywanie_OnPostepPrac;
 
                         DanePolaczeniaZeStartu.Ustaw(
@@ -838,7 +831,6 @@ namespace Nexo_Import_Kontrahentow_XLS
                             catch (Exception) { }
 
                             Properties.Settings.Default.Save();
-                            Properties.Settings.Default.Upgrade();
                         }
                         catch { }
                         // Restarts the program with a request for administrator rights. The
@@ -860,7 +852,6 @@ namespace Nexo_Import_Kontrahentow_XLS
                         catch (Exception) { }
 
                         Properties.Settings.Default.Save();
-                        Properties.Settings.Default.Upgrade();
                     }
                     catch { }
 
@@ -891,11 +882,12 @@ namespace Nexo_Import_Kontrahentow_XLS
                     });
                 }
             }
-            catch (Exception) { }
+            catch (Exception ex) { e.Result = ex; }
         }
 
         void BgDostosowywania_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            Dostosowywacz2.OnPostepPrac -= Dostosowywanie_OnPostepPrac;
             //Zapisanie danych po zakończeniu pracy -> funkcja nie musi się powieść, a zapis następuje niezależnie od wyniku
             try
             {
@@ -910,12 +902,15 @@ namespace Nexo_Import_Kontrahentow_XLS
                 catch (Exception) { }
 
                 Properties.Settings.Default.Save();
-                Properties.Settings.Default.Upgrade();
             }
             catch { }
 
             try
             {
+                // An exception of the adapting routine is reported as its error.
+                if (e.Result is Exception bladDostosowania)
+                    throw bladDostosowania;
+
                 // Download errors are reported before the general success or failure message.
                 if (Dostosowywacz2.BledyPobierania != "") {
                     throw new Exception("Nie udało pobrać niektórych pakietów podmiotu nexo: " + Dostosowywacz2.BledyPobierania + "\n\nSprawdź, czy program posiada dostęp do tej ścieżki i nie jest używany przez inny proces.");
@@ -976,10 +971,6 @@ namespace Nexo_Import_Kontrahentow_XLS
                                 wersjaPodmiotu = ds.Rows[i]["VersionMajor"].ToString() + "." + ds.Rows[i]["VersionMinor"].ToString() + "." + ds.Rows[i]["VersionBuild"].ToString() + "." + ds.Rows[i]["VersionRevision"].ToString();
                             }
                         }
-                    }
-                    catch
-                    {
-
                     }
                     finally
                     {

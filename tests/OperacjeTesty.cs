@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using InsERT.Moria.Klienci;
 using InsERT.Moria.ModelDanych;
@@ -6,10 +7,24 @@ using Xunit;
 namespace Nexo_Import_Kontrahentow_XLS.Tests
 {
     /// <summary>
-    /// Import, update, delete and branches, through the engine as the workers join it.
+    /// Import, update, delete and branches, through the engine as the workers join it, and the
+    /// mapping grid's rows.
     /// </summary>
     public class OperacjeTesty : TestySfery
     {
+        [Fact]
+        public void Schemat_ZmianaListyIPolaPowiadamiaSiatke()
+        {
+            var wiersz = new SchematRow();
+            var zmienione = new List<string>();
+            wiersz.PropertyChanged += (s, e) => zmienione.Add(e.PropertyName);
+
+            wiersz.ListaPolTw = new List<string> { "---", "NIP" };
+            wiersz.WybranePole = "NIP";
+
+            Assert.Equal(new[] { "ListaPolTw", "WybranePole" }, zmienione);
+        }
+
         [Fact]
         public void Import_NowyKontrahentZWiersza()
         {

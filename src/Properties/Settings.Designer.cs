@@ -320,5 +320,17 @@ namespace Nexo_Import_Kontrahentow_XLS.Properties {
                 this["GusGetterToken"] = value;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("True")]
+        public bool wymagaAktualizacji {
+            get {
+                return ((bool)(this["wymagaAktualizacji"]));
+            }
+            set {
+                this["wymagaAktualizacji"] = value;
+            }
+        }
     }
 }
