@@ -25,7 +25,7 @@ namespace Nexo_Import_Kontrahentow_XLS
         /// wysyłki współbieżne ze sobą oraz przywraca poprzednią walidację
         /// dopiero po zakończeniu ostatniej z nich.
         /// </summary>
-        private static IDisposable BezWalidacjiCertyfikatu()
+        private static IDisposable ZWalidacjaCertyfikatu()
         {
             lock (_zamekTls)
             {
@@ -88,7 +88,7 @@ namespace Nexo_Import_Kontrahentow_XLS
  
             try
             {
-                using (BezWalidacjiCertyfikatu())
+                using (ZWalidacjaCertyfikatu())
                 using (SmtpClient smtpClient = new SmtpClient(settings.Host, settings.Port))
                 {
                     smtpClient.EnableSsl = settings.EnableSsl;

@@ -217,7 +217,7 @@ namespace Nexo_Import_Kontrahentow_XLS
                     try
                     {
                         PozycjaRaportu pr;
-                        bool dodajDoBazy = false;
+                        bool usunZBazy = false;
 
                         switch (kluczUpdatu)
                         {
@@ -271,22 +271,22 @@ namespace Nexo_Import_Kontrahentow_XLS
                                 {
                                     if ((dataGridView1.Items[j] as DGVRow).schemat.WybranePole.Equals("NIP"))
                                     {
-                                        String symbol = dTable.Rows[i].ItemArray[j].ToString();
-                                        if (symbol != "")
+                                        String szukanyNip = dTable.Rows[i].ItemArray[j].ToString();
+                                        if (szukanyNip != "")
                                         {
-                                            symbol = symbol.Replace("-", "").Trim();
+                                            szukanyNip = szukanyNip.Replace("-", "").Trim();
                                             // The NIP is compared after dropping dashes and
                                             // spaces, so "123-456-78-90" in the sheet matches the
                                             // formatted value stored as "1234567890". Exactly one
                                             // match is required; two or more stop the row with an
                                             // error.
-                                            var listaKlient = pobieraczDanych.managerPodmiotow.Dane.Wszystkie().Where(x => x.NIPSformatowany == symbol);
+                                            var listaKlient = pobieraczDanych.managerPodmiotow.Dane.Wszystkie().Where(x => x.NIPSformatowany == szukanyNip);
                                             if (listaKlient.Count() == 1) podmiot = pobieraczDanych.managerPodmiotow.Znajdz(listaKlient.ElementAt(0));
-                                            else if (listaKlient.Count() > 1) throw new System.SystemException("Istnieje kilka podmiotów o takiem samym nr NIP (" + symbol + ").\n");
+                                            else if (listaKlient.Count() > 1) throw new System.SystemException("Istnieje kilka podmiotów o takiem samym nr NIP (" + szukanyNip + ").\n");
 
                                             if (podmiot == null)
                                             {
-                                                throw new System.SystemException("Nie znaleziono podmiotu o takiem nr NIP (" + symbol + "); ");
+                                                throw new System.SystemException("Nie znaleziono podmiotu o takiem nr NIP (" + szukanyNip + "); ");
                                             }
                                             break;
                                         }
@@ -300,18 +300,18 @@ namespace Nexo_Import_Kontrahentow_XLS
                                 {
                                     if ((dataGridView1.Items[j] as DGVRow).schemat.WybranePole.Equals("NIPUE"))
                                     {
-                                        String symbol = dTable.Rows[i].ItemArray[j].ToString();
-                                        if (symbol != "")
+                                        String szukanyNipUe = dTable.Rows[i].ItemArray[j].ToString();
+                                        if (szukanyNipUe != "")
                                         {
                                             // For NIPUE the first record found wins, so duplicates
                                             // are not reported here, unlike the Nazwa and NIP
                                             // keys.
-                                            var listaKlient = pobieraczDanych.managerPodmiotow.Dane.Wszystkie().ToList().Where(p => p.NIPUE == symbol).FirstOrDefault();
+                                            var listaKlient = pobieraczDanych.managerPodmiotow.Dane.Wszystkie().ToList().Where(p => p.NIPUE == szukanyNipUe).FirstOrDefault();
                                             if (listaKlient != null) podmiot = pobieraczDanych.managerPodmiotow.Znajdz(listaKlient);
 
                                             if (podmiot == null)
                                             {
-                                                throw new System.SystemException("Nie znaleziono podmiotu o takim NIPUE (" + symbol + "); ");
+                                                throw new System.SystemException("Nie znaleziono podmiotu o takim NIPUE (" + szukanyNipUe + "); ");
                                             }
                                             break;
                                         }
@@ -364,9 +364,7 @@ namespace Nexo_Import_Kontrahentow_XLS
 
                             if (pr.usun)
                             {
-                                // Despite its name, this flag marks the record for deletion below,
-                                // not for adding.
-                                dodajDoBazy = true;
+                                usunZBazy = true;
                                 break;
                             }
                         }
@@ -376,7 +374,7 @@ namespace Nexo_Import_Kontrahentow_XLS
                         wynikDzialaniaBG.Symbol = podmiot.Dane.Sygnatura.PelnaSygnatura;
                         wynikDzialaniaBG.Nazwa = podmiot.Dane.NazwaSkrocona;
 
-                        if (dodajDoBazy == true)
+                        if (usunZBazy == true)
                         {
                             // Pending edits from the earlier columns are discarded before
                             // deleting, so they are never saved.

@@ -52,13 +52,13 @@ namespace Nexo_Import_Kontrahentow_XLS
 
             // Menu
             var menu = new Menu();
-            menuZamknij = new MenuItem { Header = "Kreator skrótu" };
-            menuZamknij.Click += btnKreatorSkrotu_Click;
+            menuKreatorSkrotu = new MenuItem { Header = "Kreator skrótu" };
+            menuKreatorSkrotu.Click += btnKreatorSkrotu_Click;
             menuPokazLogi = new MenuItem { Header = "Pokaż logi" };
             menuPokazLogi.Click += menuLogi_Click;
             menuUstawieniaWysylki = new MenuItem { Header = "Ustawienia wysyłki" };
             menuUstawieniaWysylki.Click += menuUstawieniaWysylki_Click;
-            menu.Items.Add(menuZamknij);
+            menu.Items.Add(menuKreatorSkrotu);
             menu.Items.Add(menuPokazLogi);
             menu.Items.Add(menuUstawieniaWysylki);
             DockPanel.SetDock(menu, Dock.Top);
@@ -264,7 +264,7 @@ namespace Nexo_Import_Kontrahentow_XLS
 
         // Kontrolki tworzone w InitializeComponent
         Window kreatorWindow;
-        MenuItem menuZamknij, menuPokazLogi, menuUstawieniaWysylki;
+        MenuItem menuKreatorSkrotu, menuPokazLogi, menuUstawieniaWysylki;
         ListBox listBoxProfile;
         TextBox txtNazwaProfilu, sciezkaTextBox, textBoxPowtarzajAutoCo;
         Button btnZapiszProfil, btnZaladujProfil, btnUsunProfil, zatrzymajButton, pokazButton, przegladajButton, wczytajButton,
@@ -294,10 +294,10 @@ namespace Nexo_Import_Kontrahentow_XLS
         private static bool ZapisanoSchematLokalnie = false;
 
         /// <summary>
-        /// CsvKolumna holds the column delimiter and CsvSeparator the quote character.
+        /// CsvKolumna holds the column delimiter and CsvOgranicznik the quote character.
         /// </summary>
         private static char CsvKolumna = ';';
-        private static char CsvSeparator = '"';
+        private static char CsvOgranicznik = '"';
         private static string CsvKodowanie = "UTF-8";
         private static bool CsvPierwszyHeader = true;
 

@@ -588,23 +588,23 @@ namespace Nexo_Import_Kontrahentow_XLS
                         {
                             if ((this.dataGridView1.Items[i1] as DGVRow).schemat.WybranePole.Equals("Rodzaj"))
                             {
-                                string rodzaj2 = this.dTable.Rows[k].ItemArray[i1]?.ToString()?.ToLower()?.Trim();
-                                if (rodzaj2 == "firma" || rodzaj2 == "fi" ||
-                                     rodzaj2 == "osoba" || rodzaj2 == "of" ||
-                                     rodzaj2 == "wspólnik" || rodzaj2 == "ws" ||
-                                    rodzaj2 == "wspolnik" ||
-                                        rodzaj2 == "pracownik" || rodzaj2 == "kd" ||
-                                         rodzaj2 == "organ podatkowy" || rodzaj2 == "or" ||
-                                              rodzaj2 == "zus" || rodzaj2 == "oddział zus" ||
-                                            rodzaj2 == "oddzial zus" || rodzaj2 == "zu" ||
-                                            rodzaj2 == "fundusz promocji" || rodzaj2 == "fq" ||
-                                            rodzaj2 == "podmiot cesyjny" || rodzaj2 == "pc" ||
-                                            rodzaj2 == "instytucja finansowa" || rodzaj2 == "if" ||
-                                  rodzaj2 == "komornik" || rodzaj2 == "ik" ||
-                                    rodzaj2 == "inna" || rodzaj2 == "inna instytucja" || rodzaj2 == "ii"
+                                string wartoscRodzaju = this.dTable.Rows[k].ItemArray[i1]?.ToString()?.ToLower()?.Trim();
+                                if (wartoscRodzaju == "firma" || wartoscRodzaju == "fi" ||
+                                     wartoscRodzaju == "osoba" || wartoscRodzaju == "of" ||
+                                     wartoscRodzaju == "wspólnik" || wartoscRodzaju == "ws" ||
+                                    wartoscRodzaju == "wspolnik" ||
+                                        wartoscRodzaju == "pracownik" || wartoscRodzaju == "kd" ||
+                                         wartoscRodzaju == "organ podatkowy" || wartoscRodzaju == "or" ||
+                                              wartoscRodzaju == "zus" || wartoscRodzaju == "oddział zus" ||
+                                            wartoscRodzaju == "oddzial zus" || wartoscRodzaju == "zu" ||
+                                            wartoscRodzaju == "fundusz promocji" || wartoscRodzaju == "fq" ||
+                                            wartoscRodzaju == "podmiot cesyjny" || wartoscRodzaju == "pc" ||
+                                            wartoscRodzaju == "instytucja finansowa" || wartoscRodzaju == "if" ||
+                                  wartoscRodzaju == "komornik" || wartoscRodzaju == "ik" ||
+                                    wartoscRodzaju == "inna" || wartoscRodzaju == "inna instytucja" || wartoscRodzaju == "ii"
                                     )
                                 {
-                                    rodzaj = rodzaj2;
+                                    rodzaj = wartoscRodzaju;
                                     break;
                                 }
                                 else

@@ -145,11 +145,11 @@ namespace Nexo_Import_Kontrahentow_XLS
         private bool SprawdzPolaSchematu()
         {
             //Sprawdza czy wybrano kilkukrotnie to samo pole ale nie dla tych z wieloma wartościami
-            var result3 = wiersze.GroupBy(x => x.schemat.WybranePole)
+            var powtorzeniaPol = wiersze.GroupBy(x => x.schemat.WybranePole)
                 .Select(x => new { pole = x.Key, ile = x.Count() })
             .OrderByDescending(x => x.ile);
 
-            foreach (var s in result3)
+            foreach (var s in powtorzeniaPol)
             {
                 if (s.ile > 1 && !JestPolemMulti(s.pole))
                 {
@@ -358,21 +358,21 @@ namespace Nexo_Import_Kontrahentow_XLS
             if (wczytanySchematDT != null)
             {
                 int ilPol = wczytanySchematDT.Columns.Count;
-                var stop = true;
+                var zastosuj = true;
 
                 // Jeśli jest inna ilość kolumn zapytaj czy otworzyć schemat wczytany z tym, co jest w oknie z obecnie wczytanym plikiem
                 if (wyswietlajBledy)
                 {
-                    // When the column counts differ, the user decides. Answering No clears stop,
+                    // When the column counts differ, the user decides. Answering No clears zastosuj,
                     // so nothing is applied.
                     if (ilPol != wiersze.Count)
                     {
                         if (MessageBox.Show("Ilość kolumn w pliku importu i w pliku schematu się nie zgadza. Czy chcesz otworzyć ten schemat mimo to?", "Czy na pewno chcesz otworzyć?", MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.No)
-                            stop = false;
+                            zastosuj = false;
                     }
                 }
 
-                if (stop)
+                if (zastosuj)
                 {
                     for (int i = 0; i < ilPol; i++)
                     {
@@ -578,7 +578,7 @@ namespace Nexo_Import_Kontrahentow_XLS
 
                     try
                     {
-                        string folderUzytkownika = sciezkaTextBox.Text;
+                        string sciezkaPliku = sciezkaTextBox.Text;
 
                         // The text box holds minutes, so 15 gives 900 seconds.
                         // NumberValidationTextBox lets only digits be typed.
@@ -586,7 +586,7 @@ namespace Nexo_Import_Kontrahentow_XLS
 
                         // The path box must point to an existing file, because each timed run
                         // reloads the file from this path.
-                        if (File.Exists(folderUzytkownika))
+                        if (File.Exists(sciezkaPliku))
                         {
                             if (!timerAutoOperacji.Enabled)
                             {
@@ -816,7 +816,7 @@ namespace Nexo_Import_Kontrahentow_XLS
                 // changes made by code are not checked.
                 if (userKliknalComboBoxDgv && e.RemovedItems.Count > 0)
                 {
-                    var selSt = e.RemovedItems[0].ToString();
+                    var poprzedniePole = e.RemovedItems[0].ToString();
 
                     if (sender is ComboBox comboBox)
                     {
@@ -844,11 +844,11 @@ namespace Nexo_Import_Kontrahentow_XLS
 
                                         if (znalazlo > -1)
                                         {
-                                            string pole = "To pole jest już zaznaczone na pozycji " + (znalazlo + 1).ToString();
+                                            string komunikat = "To pole jest już zaznaczone na pozycji " + (znalazlo + 1).ToString();
 
-                                            MessageBox.Show(pole, "Pole już wybrane", MessageBoxButton.OK, MessageBoxImage.Warning);
+                                            MessageBox.Show(komunikat, "Pole już wybrane", MessageBoxButton.OK, MessageBoxImage.Warning);
 
-                                            comboBox.SelectedItem = selSt;
+                                            comboBox.SelectedItem = poprzedniePole;
                                         }
                                     }
                                 }

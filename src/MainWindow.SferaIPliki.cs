@@ -28,7 +28,7 @@ namespace Nexo_Import_Kontrahentow_XLS
         public Uchwyt UruchomSfere(string serwer, string baza, int program, string login, string loginPass, bool autentykacja = true, string user = "sa", string pass = "")
         {
             DanePolaczenia danePolaczenia;
-            Uchwyt Sfera;
+            Uchwyt uchwyt;
 
             try
             {
@@ -59,7 +59,7 @@ namespace Nexo_Import_Kontrahentow_XLS
                 {
                     wybranyProgram = InsERT.Mox.Product.ProductId.Rachmistrz;
                 }
-                Sfera = menedzerPolaczen.Polacz(
+                uchwyt = menedzerPolaczen.Polacz(
                     danePolaczenia,
                     wybranyProgram
                 );
@@ -82,9 +82,9 @@ namespace Nexo_Import_Kontrahentow_XLS
 
             // The password is checked before signing in, so a wrong password gives its own message
             // rather than the seat-limit message below.
-            if (!Sfera.SprawdzHaslo(login, loginPass))
+            if (!uchwyt.SprawdzHaslo(login, loginPass))
             {
-                Sfera.Dispose();
+                uchwyt.Dispose();
                 throw new ArgumentException("Nieprawidłowa nazwa lub hasło użytkownika.");
             }
 
@@ -93,18 +93,18 @@ namespace Nexo_Import_Kontrahentow_XLS
             if (loginPass == "")
                 loginPass = null;
             // zalogowanie operatora
-            if (!Sfera.ZalogujOperatora(login, loginPass))
+            if (!uchwyt.ZalogujOperatora(login, loginPass))
             {
-                Sfera.Dispose();
+                uchwyt.Dispose();
                 throw new ArgumentException("Nie udało się zalogować mimo poprawnego hasła.\n\nByć może przekroczono" +
                     " liczbę stanowisk.");
             }
             // These lookups are cached once per connection for use during import.
-            rodzajeKontaktuManager = Sfera.PodajObiektTypu<InsERT.Moria.Klienci.IRodzajeKontaktu>().DaneDomyslne;
-            typyAdresow = Sfera.PodajObiektTypu<InsERT.Moria.Klienci.ITypyAdresu>().DaneDomyslne;
-            waluty = Sfera.PodajObiektTypu<InsERT.Moria.Waluty.IWaluty>();
-            wojewodztwa = Sfera.PodajObiektTypu<IWojewodztwa>();
-            return Sfera;
+            rodzajeKontaktuManager = uchwyt.PodajObiektTypu<InsERT.Moria.Klienci.IRodzajeKontaktu>().DaneDomyslne;
+            typyAdresow = uchwyt.PodajObiektTypu<InsERT.Moria.Klienci.ITypyAdresu>().DaneDomyslne;
+            waluty = uchwyt.PodajObiektTypu<InsERT.Moria.Waluty.IWaluty>();
+            wojewodztwa = uchwyt.PodajObiektTypu<IWojewodztwa>();
+            return uchwyt;
         }
 
         private void kreatorWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
@@ -184,10 +184,10 @@ namespace Nexo_Import_Kontrahentow_XLS
         {
             // A non-null sender marks a button click. In that case the load methods show their
             // dialogs and error message boxes, and with a null sender they stay silent.
-            bool bezWyswietlaniaMessageBoxa = sender != null; //jesli sender jest nullem tzn. ze metoda nie zostala wywolana z przycisku
+            bool wyswietlajMessageBox = sender != null; //jesli sender jest nullem tzn. ze metoda nie zostala wywolana z przycisku
             try
             {
-                string pellen = this.sciezkaTextBox.Text;
+                string sciezka = this.sciezkaTextBox.Text;
                 // The field list is built once per window. Its advanced custom fields come from
                 // sfera, so an operator has to be signed in before a file is read.
                 if (ComboboxLista.Count() == 0)
@@ -195,9 +195,9 @@ namespace Nexo_Import_Kontrahentow_XLS
                     GenerujListy();
                 }
 
-                if (pellen.ToLower().EndsWith("xls")) { this.wczytajXLS(pellen, bezWyswietlaniaMessageBoxa); }
-                else if (pellen.ToLower().EndsWith("xlsx")) { this.wczytajXLSX(pellen, bezWyswietlaniaMessageBoxa); }
-                else if (pellen.ToLower().EndsWith("csv") || pellen.ToLower().EndsWith("txt")) { this.wczytajCSV(pellen, bezWyswietlaniaMessageBoxa); }
+                if (sciezka.ToLower().EndsWith("xls")) { this.wczytajXLS(sciezka, wyswietlajMessageBox); }
+                else if (sciezka.ToLower().EndsWith("xlsx")) { this.wczytajXLSX(sciezka, wyswietlajMessageBox); }
+                else if (sciezka.ToLower().EndsWith("csv") || sciezka.ToLower().EndsWith("txt")) { this.wczytajCSV(sciezka, wyswietlajMessageBox); }
 
                 zapiszSchematButton.IsEnabled = true;
                 otworzSchematButton.IsEnabled = true;
@@ -302,9 +302,9 @@ namespace Nexo_Import_Kontrahentow_XLS
                             CsvKodowanie = f.encode;
                             CsvKolumna = f.column;
                             CsvPierwszyHeader = true; //obecnie nie da sie tego zmienic
-                            CsvSeparator = f.text;
+                            CsvOgranicznik = f.text;
                         }
-                        dTable = GetDataTableFromCsv(source, CsvKolumna, CsvSeparator, CsvKodowanie, true);
+                        dTable = GetDataTableFromCsv(source, CsvKolumna, CsvOgranicznik, CsvKodowanie, true);
                         if (arkuszeCombo.Items.Count == 0)
                         {
                             arkuszeCombo.Items.Add("CSV");
@@ -408,8 +408,8 @@ namespace Nexo_Import_Kontrahentow_XLS
             wiersze = new List<DGVRow>();
             for (int i = 0; i < dTable.Columns.Count; i++)
             {
-                SchematRow drComboBox = new SchematRow();
-                drComboBox.ListaPolTw = ComboboxLista;
+                SchematRow schematWiersza = new SchematRow();
+                schematWiersza.ListaPolTw = ComboboxLista;
 
                 string szukanaNazwa = null;
                 string temp = dTable.Columns[i].ColumnName.ToLower();
@@ -507,19 +507,19 @@ namespace Nexo_Import_Kontrahentow_XLS
 
                     szukanaNazwa = ComboboxLista.OrderByDescending(c => c.Length).FirstOrDefault(c => UsunPlZnaki(kolumnaNazwa.ToLower()).Contains(UsunPlZnaki(c.ToLower())));
                 }
-                int indexSzukanejNazwyWeWlasciewosciach = drComboBox.ListaPolTw.IndexOf(szukanaNazwa);
+                int indexSzukanejNazwyWeWlasciewosciach = schematWiersza.ListaPolTw.IndexOf(szukanaNazwa);
                 if (szukanaNazwa != null && indexSzukanejNazwyWeWlasciewosciach >= 0)
                 {
-                    drComboBox.WybranePole = drComboBox.ListaPolTw[indexSzukanejNazwyWeWlasciewosciach];
+                    schematWiersza.WybranePole = schematWiersza.ListaPolTw[indexSzukanejNazwyWeWlasciewosciach];
                 }
                 else
                 {
 
                     // With no match the row shows entry 0 of the list. After the sort in
                     // GenerujListy that entry is "---", the placeholder for an unmapped column.
-                    drComboBox.WybranePole = drComboBox.ListaPolTw[0];
+                    schematWiersza.WybranePole = schematWiersza.ListaPolTw[0];
                 }
-                wiersze.Add(new DGVRow { ColExcel = dTable.Columns[i].ColumnName, schemat = drComboBox, Index = i });
+                wiersze.Add(new DGVRow { ColExcel = dTable.Columns[i].ColumnName, schemat = schematWiersza, Index = i });
 
                 szukanaNazwa = null;
 
@@ -654,9 +654,9 @@ namespace Nexo_Import_Kontrahentow_XLS
                 // failure is shown as a warning, and the rest of the list is still built.
                 if (this.sfera.PodajObiektTypu<InsERT.Moria.PolaWlasne2.IZaawansowanePolaWlasne>().SprobujPobracZaawansowanePolaWlasne<InsERT.Moria.ModelDanych.Podmiot>(out WyszukiwaczUstawienia.PolaAdv))
                 {
-                    foreach (var polaAdv in WyszukiwaczUstawienia.PolaAdv)
+                    foreach (var poleAdv in WyszukiwaczUstawienia.PolaAdv)
                     {
-                        ComboboxLista.Add("Pole Adv - " + polaAdv.Nazwa);
+                        ComboboxLista.Add("Pole Adv - " + poleAdv.Nazwa);
                     }
                 }
             }

@@ -43,8 +43,8 @@ namespace Nexo_Import_Kontrahentow_XLS
                     // The entropy must match the setter byte for byte, or every stored password
                     // decrypts to "".
                     byte[] entropy = Encoding.UTF8.GetBytes("NexoImporterSalt");  
-                    byte[] strings = ProtectedData.Unprotect(Convert.FromBase64String(EncryptedPassword), entropy, DataProtectionScope.CurrentUser);  
-                    return Encoding.UTF8.GetString(strings);  
+                    byte[] odszyfrowane = ProtectedData.Unprotect(Convert.FromBase64String(EncryptedPassword), entropy, DataProtectionScope.CurrentUser);  
+                    return Encoding.UTF8.GetString(odszyfrowane);  
                 }  
                 catch   
                 {  
@@ -65,8 +65,8 @@ namespace Nexo_Import_Kontrahentow_XLS
                     }  
                                 
                     byte[] entropy = Encoding.UTF8.GetBytes("NexoImporterSalt");  
-                    byte[] strings = ProtectedData.Protect(Encoding.UTF8.GetBytes(value), entropy, DataProtectionScope.CurrentUser);  
-                    EncryptedPassword = Convert.ToBase64String(strings);  
+                    byte[] zaszyfrowane = ProtectedData.Protect(Encoding.UTF8.GetBytes(value), entropy, DataProtectionScope.CurrentUser);  
+                    EncryptedPassword = Convert.ToBase64String(zaszyfrowane);  
                 }  
                 catch  
                 {  

@@ -568,12 +568,12 @@ namespace Nexo_Import_Kontrahentow_XLS
                                     // Marks that nexo was started, which blocks adapting later in
                                     // this process.
                                     this.uruchomBylKlikniety = true;
-                                    MainWindow _MainWindow = new MainWindow(demo, textBoxNip.Text, podmiotyComboBox.Text, labelWersjaWybranegoPodmiotu.Content.ToString(), null, null);
+                                    MainWindow mainWindow = new MainWindow(demo, textBoxNip.Text, podmiotyComboBox.Text, labelWersjaWybranegoPodmiotu.Content.ToString(), null, null);
                                     // This window is hidden while the modal main window is open.
                                     // Closing this window ends the process.
                                     this.Hide();
                                     loadW.Hide();
-                                    _MainWindow.ShowDialog();
+                                    mainWindow.ShowDialog();
                                 }
                                 catch (Exception ex)
                                 {
@@ -1314,7 +1314,7 @@ namespace Nexo_Import_Kontrahentow_XLS
         /// The -enc flag only means Base64 with UTF-8 text. An empty or null input gives an empty
         /// string.
         /// </summary>
-        private string Decrypt(string base64EncodedData)
+        private string DecodeBase64(string base64EncodedData)
         {
             if (string.IsNullOrEmpty(base64EncodedData))
                 return string.Empty;
@@ -1385,8 +1385,8 @@ namespace Nexo_Import_Kontrahentow_XLS
                     {
                         // Both passwords are decoded together. A missing -haslo becomes an empty
                         // string.
-                        haslo = Decrypt(haslo);
-                        sqlpass = Decrypt(sqlpass);
+                        haslo = DecodeBase64(haslo);
+                        sqlpass = DecodeBase64(sqlpass);
                         LogManager.Zaloguj("HandleBatchStartup: Hasła pomyślnie zdeszyfrowane (Base64).");
                     }
                     catch (Exception ex) { throw new Exception("Błąd podczas deszyfrowania haseł (Base64): " + ex.Message); }
@@ -1485,7 +1485,7 @@ namespace Nexo_Import_Kontrahentow_XLS
                 }
 
                 // UWAGA: biblioteki są budowane na nexo od MinimalnaWersjaNexo - przy starszej wersji tylko ostrzeżenie w logu
-                if (System.Version.TryParse(wersjaNexoZBazy, out var _wersjaParsedBatch) && _wersjaParsedBatch.Major < MinimalnaWersjaNexo)
+                if (System.Version.TryParse(wersjaNexoZBazy, out var wersja) && wersja.Major < MinimalnaWersjaNexo)
                 {
                     LogManager.Zaloguj($"UWAGA: Podmiot '{baza}' ma nexo w wersji {wersjaNexoZBazy}, a ten importer jest przeznaczony dla nexo od wersji {MinimalnaWersjaNexo} (budowany na bibliotekach tej wersji). Część pól może nie zadziałać - próba kontynuacji.");
                 }
