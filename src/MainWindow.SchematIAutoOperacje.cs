@@ -36,41 +36,41 @@ namespace Nexo_Import_Kontrahentow_XLS
         {
             if (WyszukiwaczUstawienia.usunBranzeCheckBox) // Jeśli zaznaczono usuwanie starych branży to je usuń
             {
-                ((IObiektBiznesowy<Podmiot>)podmiot).Dane.Branze.Clear();
+                podmiot.Dane.Branze.Clear();
             }
 
 
             if (WyszukiwaczUstawienia.usunCechyCheckBox)
             {
-                ((IObiektBiznesowy<Podmiot>)podmiot).Dane.Cechy.Clear();
+                podmiot.Dane.Cechy.Clear();
             }
 
 
             if (WyszukiwaczUstawienia.usunRachunkiCheckBox)
             {
-                ((IObiektBiznesowy<Podmiot>)podmiot).Dane.Rachunki.Clear();
+                podmiot.Dane.Rachunki.Clear();
             }
 
 
 
             if (WyszukiwaczUstawienia.usunZdjeciaCheckBox)
             {
-                ((IObiektBiznesowy<Podmiot>)podmiot).Dane.MediaDokumenty.Clear();
+                podmiot.Dane.MediaDokumenty.Clear();
             }
 
             if (WyszukiwaczUstawienia.usunKontaktyCheckBox)
             {
-                ((IObiektBiznesowy<Podmiot>)podmiot).Dane.Kontakty.Clear();
+                podmiot.Dane.Kontakty.Clear();
             }
 
             if (WyszukiwaczUstawienia.usunNotatkiCheckBox)
             {
-                ((IObiektBiznesowy<Podmiot>)podmiot).Dane.Notatki.Clear();
+                podmiot.Dane.Notatki.Clear();
             }
 
             if (WyszukiwaczUstawienia.usunOpiekunowCheckBox)
             {
-                ((IObiektBiznesowy<Podmiot>)podmiot).Dane.Opiekunowie.Clear();
+                podmiot.Dane.Opiekunowie.Clear();
             }
 
             if (WyszukiwaczUstawienia.usunAdresyDodatkoweCheckBox)
@@ -78,9 +78,9 @@ namespace Nexo_Import_Kontrahentow_XLS
                 // Each pass removes the first address through UsunAdres and not through
                 // Adresy.Clear(). The loop ends only once UsunAdres has actually taken that
                 // address out of Adresy.
-                while (((IObiektBiznesowy<Podmiot>)podmiot).Dane.Adresy.Count > 0)
+                while (podmiot.Dane.Adresy.Count > 0)
                 {
-                    podmiot.UsunAdres(((IObiektBiznesowy<Podmiot>)podmiot).Dane.Adresy.ElementAt(0));
+                    podmiot.UsunAdres(podmiot.Dane.Adresy.ElementAt(0));
                 }
             }
 
@@ -89,7 +89,7 @@ namespace Nexo_Import_Kontrahentow_XLS
                 // ToList() takes a snapshot of the branch subjects first, because UsunOdbiorce
                 // changes PodmiotyPodrzedne and the loop would otherwise enumerate a collection
                 // that changes under it.
-                foreach (Podmiot oddzial in ((IObiektBiznesowy<Podmiot>)podmiot).Dane.PodmiotyPodrzedne.Select(r => r.PodmiotPodrzedny).ToList())
+                foreach (Podmiot oddzial in podmiot.Dane.PodmiotyPodrzedne.Select(r => r.PodmiotPodrzedny).ToList())
                 {
                     podmiot.UsunOdbiorce(oddzial);
                 }
@@ -658,10 +658,10 @@ namespace Nexo_Import_Kontrahentow_XLS
                 string wybranyRodzajOperacji = "";
                 // Elapsed fires off the UI thread, so the combo box text is read synchronously
                 // through the Dispatcher.
-                base.Dispatcher.Invoke((Action)(() =>
+                base.Dispatcher.Invoke(() =>
                 {
-                    wybranyRodzajOperacji = comboBoxRodzajAutoOperacji.Text.ToString();
-                }));
+                    wybranyRodzajOperacji = comboBoxRodzajAutoOperacji.Text;
+                });
 
                 // Counts Elapsed events. The label below treats each one as one second.
                 timerAutoOperacji_Sekund++;
@@ -717,7 +717,7 @@ namespace Nexo_Import_Kontrahentow_XLS
                         // An unknown operation name starts nothing and only keeps the timer
                         // running.
                         default:
-                            base.Dispatcher.Invoke((Action)(() =>
+                            base.Dispatcher.Invoke(() =>
                             {
                                 if (checkBoxAutoOperacje.IsChecked.Value)
                                 {
@@ -726,7 +726,7 @@ namespace Nexo_Import_Kontrahentow_XLS
                                         timerAutoOperacji.Enabled = true;
                                     }
                                 }
-                            }));
+                            });
                             break;
                     }
                     #endregion
@@ -751,7 +751,7 @@ namespace Nexo_Import_Kontrahentow_XLS
                 // automatic box is still checked, so the schedule keeps going.
                 try
                 {
-                    base.Dispatcher.Invoke((Action)(() =>
+                    base.Dispatcher.Invoke(() =>
                     {
                         if (checkBoxAutoOperacje.IsChecked.Value)
                         {
@@ -760,7 +760,7 @@ namespace Nexo_Import_Kontrahentow_XLS
                                 timerAutoOperacji.Enabled = true;
                             }
                         }
-                    }));
+                    });
                 }
                 catch
                 {

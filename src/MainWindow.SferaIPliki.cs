@@ -137,7 +137,7 @@ namespace Nexo_Import_Kontrahentow_XLS
             // Spaces and dashes are removed before comparing. The result is true when the cleaned
             // value is found inside the company's own NIP or NIP UE, so a partial number also
             // counts as a match.
-            nip = nip.Replace(" ", "").Replace("-", "").ToString();
+            nip = nip.Replace(" ", "").Replace("-", "");
 
             IMojaFirma sprzedawcaSystem = kontrahenci.ZnajdzMojaFirme();
             if (sprzedawcaSystem.Dane.NIP.Contains(nip) || sprzedawcaSystem.Dane.NIPUE.Contains(nip))
@@ -267,8 +267,6 @@ namespace Nexo_Import_Kontrahentow_XLS
 
         public DataTable GetDataTableFromCsv(string path, char column, char text, string kodowanie = "utf-8", bool firstRowHeader = true)
         {
-            string directory = Path.GetDirectoryName(path);
-            string fileName = Path.GetFileName(path);
             using (GenericParserAdapter parser = new GenericParserAdapter(path))
             {
                 // This sets the parser buffer size, which limits how long a single CSV row may be.
@@ -280,8 +278,7 @@ namespace Nexo_Import_Kontrahentow_XLS
                 parser.ColumnDelimiter = column;
                 parser.TextQualifier = text;
                 parser.FirstRowHasHeader = firstRowHeader;
-                DataTable dt = parser.GetDataTable();
-                return dt;
+                return parser.GetDataTable();
             }
         }
 

@@ -247,12 +247,12 @@ namespace Nexo_Import_Kontrahentow_XLS
 				// An account counts as a duplicate if either its name or its digits match,
 				// ignoring case. The sheet number is compared with spaces and dashes removed, so
 				// "12 3456-78" matches a stored "12345678".
-				if (podmiot.Dane.Rachunki.FirstOrDefault<RachunekBankowy>((Func<RachunekBankowy, bool>)(x =>
+				if (podmiot.Dane.Rachunki.FirstOrDefault(x =>
 				   {
 					   if (x.Nazwa.ToLower() == rachunekNazwa.ToLower())
 						   return true;
 					   return x.NumerBezSeparatorow.ToLower() == rachunekNumer.ToLower().Replace(" ", "").Replace("-", "");
-				   })) == null)
+				   }) == null)
 				{
 					// The account is attached to the subject before its fields are filled. A
 					// currency that cannot be found leaves the account with the default currency
@@ -288,17 +288,16 @@ namespace Nexo_Import_Kontrahentow_XLS
 				// An existing contact is reused only when both the value (trimmed,
 				// case-insensitive) and the kind match. The same phone number stored under another
 				// kind produces a new contact.
-				Kontakt kontakt = podmiot.Dane.Kontakty.Where<Kontakt>((Func<Kontakt, bool>)(x =>
+				Kontakt kontakt = podmiot.Dane.Kontakty.Where(x =>
 				{
 					if (x.Wartosc.ToLower().Trim() == kontaktWartosc.ToLower().Trim())
 						return x.Rodzaj.Nazwa.ToLower() == kontaktRodzaj.ToLower();
 					return false;
-				})).FirstOrDefault<Kontakt>();
+				}).FirstOrDefault();
 				if (kontakt == null)
 				{
 					kontakt = new Kontakt();
-					Podmiot podmiotDane = podmiot.Dane;
-					kontakt.Podmiot = podmiotDane;
+					kontakt.Podmiot = podmiot.Dane;
 					podmiot.Dane.Kontakty.Add(kontakt);
 					if (kontaktRodzaj == "telefon")
 						kontakt.Rodzaj = rodzajeKontaktuManager.Telefon;

@@ -25,7 +25,7 @@ using System.Data;
 using Microsoft.Web.WebView2.Core;
 
 
-#pragma warning disable CA1416;
+#pragma warning disable CA1416
 
 namespace Nexo_Import_Kontrahentow_XLS
 {
