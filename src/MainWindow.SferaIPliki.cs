@@ -653,7 +653,7 @@ namespace Nexo_Import_Kontrahentow_XLS
                 {
                     foreach (var poleAdv in WyszukiwaczUstawienia.PolaAdv)
                     {
-                        ComboboxLista.Add("Pole Adv - " + poleAdv.Nazwa);
+                        ComboboxLista.Add(Wyszukiwacz.PrefiksPolaAdv + poleAdv.Nazwa);
                     }
                 }
             }

@@ -530,11 +530,11 @@ namespace Nexo_Import_Kontrahentow_XLS
             // Używamy RunWorkerCompletedEventHandler dla ZAKOŃCZENIA, nie ProgressChanged
             System.ComponentModel.RunWorkerCompletedEventHandler? workerCompletedHandler = null;
 
-            // 2. Definiowanie akcji na zakończenie (Wysyłka E-maila logu wsadowego)
+            // Definiowanie akcji na zakończenie (Wysyłka E-maila logu wsadowego)
             workerCompletedHandler = async (s, err) =>
             {
 
-                // 1. Uzyskanie action string w celu raportu (lokalna zmienna)
+                // Uzyskanie action string w celu raportu (lokalna zmienna)
                 string wykonanaAkcja = action.ToUpper();
                 string wynikPomyslnie = "";
                 string wynikBlednie = "";
@@ -589,7 +589,7 @@ namespace Nexo_Import_Kontrahentow_XLS
                     LogManager.Zaloguj($"Nie udało się wysłać e-maila: {ex.Message}", czyKrytyczny: false, ex: ex);
                 }
 
-                // 4. Zamknięcie aplikacji
+                // Zamknięcie aplikacji
                 LogManager.ZakonczLogowanieDoPliku();
                 if (Application.Current != null)
                 {
@@ -597,7 +597,7 @@ namespace Nexo_Import_Kontrahentow_XLS
                 }
             };
 
-            // 3. Przypisanie i uruchomienie worker'a
+            // Przypisanie i uruchomienie worker'a
             switch (action.ToLower())
             {
                 case "import":

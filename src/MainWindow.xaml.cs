@@ -480,13 +480,13 @@ namespace Nexo_Import_Kontrahentow_XLS
 				// first run.
 				Directory.CreateDirectory(UstawieniaGlobalne.SciezkaDoDanych);
 
-				// 2. Definiujemy ścieżkę do pliku profili
+				// Definiujemy ścieżkę do pliku profili
 				sciezkaDoProfili = System.IO.Path.Combine(UstawieniaGlobalne.SciezkaDoDanych, "profile.xml");
 
-				// 3. Wczytujemy profile używając już poprawnej ścieżki
+				// Wczytujemy profile używając już poprawnej ścieżki
 				WczytajProfileZDysku();
 
-				// 4. Ustawiamy listę dla ComboBoxa
+				// Ustawiamy listę dla ComboBoxa
 				listBoxProfile.ItemsSource = ListaProfili;
 				listBoxProfile.DisplayMemberPath = "NazwaProfilu"; // Pokazuje tylko nazwę, nie całą ścieżkę
 			}

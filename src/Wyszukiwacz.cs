@@ -13,7 +13,7 @@ using InsERT.Moria.Waluty;
 namespace Nexo_Import_Kontrahentow_XLS
 {
     /// <summary>
-    /// The field engine: writes one mapped cell of a row into one contractor (shared/FIELDS.md).
+    /// The field engine: writes one mapped cell of a row into one contractor.
     /// Each field name of MainWindow.GenerujListy has a handler in a name -> handler table. An
     /// empty cell changes nothing; a cell that cannot be used leaves the value as it was and
     /// gives a message ending in "\n".
@@ -34,7 +34,7 @@ namespace Nexo_Import_Kontrahentow_XLS
         /// </summary>
         private const int DlugoscNazwySkroconej = 50;
         private const int BezLimitu = int.MaxValue;
-        private const string PrefiksPolaAdv = "Pole Adv - ";
+        internal const string PrefiksPolaAdv = "Pole Adv - ";
         private const string Lojalnosc = "Uczestnik programu lojalnościowego";
         private static readonly string[] FormatyDat = { "d.M.yyyy", "yyyy-M-d", "d.M.yyyy H:mm:ss", "yyyy-M-d H:mm:ss" };
 

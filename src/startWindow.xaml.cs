@@ -1353,7 +1353,7 @@ namespace Nexo_Import_Kontrahentow_XLS
 
             try
             {
-                // 1. Ekstrakcja parametrów połączenia
+                // Ekstrakcja parametrów połączenia
                 string serwer = DictionaryExtensions.GetValueOrDefault(_batchArgs, "-serwer", null);
                 string baza = DictionaryExtensions.GetValueOrDefault(_batchArgs, "-baza", null);
                 string login = DictionaryExtensions.GetValueOrDefault(_batchArgs, "-login", null);
@@ -1378,7 +1378,7 @@ namespace Nexo_Import_Kontrahentow_XLS
 
                 LogManager.Zaloguj($"HandleBatchStartup: Parametry: Serwer={serwer}, Baza={baza}, Login={login}, Akcja={akcja}, Profil={nazwaProfilu}");
 
-                // 2. Deszyfrowanie haseł
+                // Deszyfrowanie haseł
                 if (czyHasloZakodowane)
                 {
                     try
@@ -1392,7 +1392,7 @@ namespace Nexo_Import_Kontrahentow_XLS
                     catch (Exception ex) { throw new Exception("Błąd podczas deszyfrowania haseł (Base64): " + ex.Message); }
                 }
 
-                // 3. Weryfikacja licencji
+                // Weryfikacja licencji
                 bool demo = true;
                 // A license check failure does not stop the run, but it leaves demo true.
                 if (klucz.ToLower() != "demo")
@@ -1423,7 +1423,7 @@ namespace Nexo_Import_Kontrahentow_XLS
                     LogManager.Zaloguj("HandleBatchStartup: Licencja zweryfikowana pomyślnie.");
                 }
 
-                // 3.5. Weryfikacja licencji All Inclusive (WYMAGANA DLA BATCH I PROFILI)
+                // Weryfikacja licencji All Inclusive (WYMAGANA DLA BATCH I PROFILI)
                 LogManager.Zaloguj("HandleBatchStartup: Weryfikacja licencji 'All Inclusive'...");
                 bool hasAllInclusive = false;
                 // In demo mode All Inclusive is never checked, so the run always stops at the next
@@ -1454,7 +1454,7 @@ namespace Nexo_Import_Kontrahentow_XLS
                     throw new Exception("Tryb wsadowy (Batch) oraz obsługa profili wymagają aktywnej licencji 'All Inclusive'.");
                 }
 
-                // 3.6. Pobranie wersji nexo z bazy
+                // Pobranie wersji nexo z bazy
                 string wersjaNexoZBazy = "(nie pobrano)";
                 {
                     var connBuilder = new Microsoft.Data.SqlClient.SqlConnectionStringBuilder { DataSource = serwer };
@@ -1494,7 +1494,7 @@ namespace Nexo_Import_Kontrahentow_XLS
                 DanePolaczeniaZeStartu.Ustaw(serwer, baza, 0, login, haslo, autentykacja, sqluser, sqlpass);
                 LogManager.Zaloguj("HandleBatchStartup: Uruchamianie MainWindow...");
 
-                // 4. Uruchomienie głównego okna
+                // Uruchomienie głównego okna
                 var mainWindow = new MainWindow(demo, nip, baza, wersjaNexoZBazy, nazwaProfilu, akcja);
                 // Making it the application main window keeps the process alive after the
                 // constructor returns.

@@ -8,7 +8,7 @@ using Xunit;
 namespace Nexo_Import_Kontrahentow_XLS.Tests
 {
     /// <summary>
-    /// The rules every field rests on (shared/FIELDS.md), grouped.
+    /// The rules every field rests on, grouped.
     /// </summary>
     public class RegulyTesty : TestySfery
     {
